@@ -1,0 +1,17 @@
+namespace TiemposMaui.Services;
+
+/// <summary>
+/// Guard para validar que la app tiene conexion a internet antes de operaciones criticas.
+/// </summary>
+public interface IOnlineGuardService
+{
+    /// <summary>
+    /// Comprueba si hay conexion a internet y el servidor es alcanzable.
+    /// </summary>
+    Task<OnlineGuardResult> EnsureOnlineAsync();
+
+    /// <summary>
+    /// Comprueba conexion + autenticacion (token vigente).
+    /// </summary>
+    Task<OnlineGuardResult> EnsureAuthenticatedOnlineAsync();
+}

@@ -1,0 +1,21 @@
+using Android.Content;
+using Android.Speech;
+using AndroidSpeechForm = Android.Speech.SpeechRecognizer;
+
+namespace TiemposMaui.Services;
+
+public sealed partial class SpeechInputService : ISpeechInputService
+{
+    /// <summary>
+    /// Android half of the partial class; returns false when no application context exists, other
+    /// platforms always return false.
+    /// </summary>
+    public Task<bool> IsAvailableAsync()
+    {
+        var context = Android.App.Application.Context;
+        if (context is null)
+            return Task.FromResult(false);
+
+        return Task.FromResult(AndroidSpeechForm.IsRecognitionAvailable(context));
+    }
+}

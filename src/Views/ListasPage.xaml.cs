@@ -1,0 +1,26 @@
+using TiemposMaui.ViewModels;
+
+namespace TiemposMaui.Views;
+
+public partial class ListasPage : ContentPage
+{
+    private readonly ListaViewModel _viewModel;
+
+    public ListasPage(ListaViewModel viewModel)
+    {
+        InitializeComponent();
+        _viewModel = viewModel;
+        BindingContext = _viewModel;
+        // Set once at construction because the view model instance is shared through dependency
+        // injection.
+        _viewModel.RutaActual = "listas";
+    }
+
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        // Reloads the list every time the page becomes visible, so returning to it shows current
+        // sales for the draw.
+        await _viewModel.CargarCommand.ExecuteAsync(null);
+    }
+}

@@ -1,0 +1,14 @@
+using TiemposMaui.ViewModels;
+
+namespace TiemposMaui.Views;
+
+public partial class LoginPage : ContentPage
+{
+    // A100: Pasar el ViewModel por Constructor
+    public LoginPage(LoginViewModel viewModel)
+    {
+        // Must run before BindingContext so XAML bindings attach to this view model.
+        InitializeComponent();
+        BindingContext = viewModel;
+    }
+}
