@@ -274,7 +274,7 @@ public partial class App : Application
 
     /// <summary>
     /// Gates every entry path (startup, reconnection, resume). It returns true only for
-    /// IntegrityResult.Ok; any other result, or an exception from the check, yields false and the
+    /// IntegrityResult.Valid; any other result, or an exception from the check, yields false and the
     /// caller stops.
     /// </summary>
     private async Task<bool> ValidarIntegridadAsync()
@@ -282,7 +282,7 @@ public partial class App : Application
         try
         {
             var integrity = await _integrityService.ValidateAsync().ConfigureAwait(false);
-            if (integrity == IntegrityResult.Ok)
+            if (integrity == IntegrityResult.Valid)
             {
                 return true;
             }

@@ -81,7 +81,7 @@ public sealed class LegacyTxtMigrator : ILegacyMigrator
         // unique constraints then hold duplicates.
         if (!forzar && await YaSeMigroAsync().ConfigureAwait(false))
         {
-            return new ResultadoMigracion(Saltada: true, 0, 0, _bitacora.Entradas);
+            return new ResultadoMigracion(YaCompletada: true, 0, 0, _bitacora.Entradas);
         }
 
         var carpeta = LocalizarCarpetaLegacy();
@@ -91,7 +91,7 @@ public sealed class LegacyTxtMigrator : ILegacyMigrator
             // A missing folder still counts as a finished migration, so later starts no longer
             // search; only forzar = true will look again.
             await MarcarCompletadaAsync().ConfigureAwait(false);
-            return new ResultadoMigracion(Saltada: false, 0, 0, _bitacora.Entradas);
+            return new ResultadoMigracion(YaCompletada: false, 0, 0, _bitacora.Entradas);
         }
 
         // The file list is read once and only feeds sorteo detection; each step checks for its own
@@ -129,7 +129,7 @@ public sealed class LegacyTxtMigrator : ILegacyMigrator
             "Migración legacy completada: {Archivos} archivos, {Registros} registros.",
             archivosProcesados, registrosInsertados);
 
-        return new ResultadoMigracion(Saltada: false, archivosProcesados, registrosInsertados, _bitacora.Entradas);
+        return new ResultadoMigracion(YaCompletada: false, archivosProcesados, registrosInsertados, _bitacora.Entradas);
     }
 
     private string? LocalizarCarpetaLegacy()

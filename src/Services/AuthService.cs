@@ -62,7 +62,7 @@ public sealed class AuthService : IAuthService
         try
         {
             var integrity = await _integrityService.ValidateAsync().ConfigureAwait(false);
-            if (integrity != IntegrityResult.Ok)
+            if (integrity != IntegrityResult.Valid)
             {
                 _logger.LogWarning("Login bloqueado por integridad fallida: {Integrity}", integrity);
                 return (false, integrity.ToUserMessage());
@@ -83,7 +83,7 @@ public sealed class AuthService : IAuthService
                 device_model = _dispositivoService.ObtenerModelo()
             };
 
-            var url = "https://api.sales.example/api/v2/mobile/auth/login";
+            var url = $"{_api.SalesApiBaseUrl}/api/v2/mobile/auth/login";
             using var response = await client.PostAsJsonAsync(url, body, JsonOpts);
 
             if (!response.IsSuccessStatusCode)
@@ -138,7 +138,7 @@ public sealed class AuthService : IAuthService
                 installation_id = _sessionState.InstallationId
             };
 
-            var url = "https://api.sales.example/api/v2/mobile/auth/refresh";
+            var url = $"{_api.SalesApiBaseUrl}/api/v2/mobile/auth/refresh";
             using var response = await client.PostAsJsonAsync(url, body, JsonOpts);
 
             if (!response.IsSuccessStatusCode)
@@ -191,7 +191,7 @@ public sealed class AuthService : IAuthService
             client.Timeout = TimeSpan.FromSeconds(_api.HttpTimeoutSeconds);
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
-            var url = "https://api.sales.example/api/v2/mobile/bootstrap";
+            var url = $"{_api.SalesApiBaseUrl}/api/v2/mobile/bootstrap";
             using var response = await client.GetAsync(url);
 
             if (!response.IsSuccessStatusCode)
@@ -243,7 +243,7 @@ public sealed class AuthService : IAuthService
             client.Timeout = TimeSpan.FromSeconds(_api.HttpTimeoutSeconds);
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
-            var url = "https://api.sales.example/api/v2/mobile/auth/change-password";
+            var url = $"{_api.SalesApiBaseUrl}/api/v2/mobile/auth/change-password";
             var body = new { current_password = currentPassword, new_password = newPassword };
 
             using var response = await client.PostAsJsonAsync(url, body, JsonOpts);
@@ -272,7 +272,7 @@ public sealed class AuthService : IAuthService
             {
                 var client = _httpClientFactory.CreateClient();
                 client.Timeout = TimeSpan.FromSeconds(5);
-                var url = "https://api.sales.example/api/v2/mobile/auth/logout";
+                var url = $"{_api.SalesApiBaseUrl}/api/v2/mobile/auth/logout";
                 var body = new
                 {
                     refresh_token = _sessionState.RefreshToken,
@@ -307,7 +307,7 @@ public sealed class AuthService : IAuthService
             client.Timeout = TimeSpan.FromSeconds(_api.HttpTimeoutSeconds);
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
-            var url = "https://api.sales.example/api/v2/mobile/auth/me";
+            var url = $"{_api.SalesApiBaseUrl}/api/v2/mobile/auth/me";
             using var response = await client.GetAsync(url);
 
             if (response.IsSuccessStatusCode)

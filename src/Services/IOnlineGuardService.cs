@@ -5,6 +5,8 @@ namespace TiemposMaui.Services;
 /// </summary>
 public interface IOnlineGuardService
 {
+    // Every check returns an OnlineGuardResult, so callers inspect the result instead of catching
+    // exceptions.
     /// <summary>
     /// Comprueba si hay conexion a internet y el servidor es alcanzable.
     /// </summary>

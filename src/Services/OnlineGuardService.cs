@@ -73,7 +73,7 @@ public sealed class OnlineGuardService : IOnlineGuardService
             // The timeout is set on each created client so the ping cannot hang a sale for long.
             client.Timeout = TimeSpan.FromSeconds(5);
 
-            var pingUrl = "https://web.ventas-app.example/api/v2/health/live";
+            var pingUrl = $"{_api.WebBaseUrl}/api/v2/health/live";
             using var response = await client.GetAsync(pingUrl).ConfigureAwait(false);
 
             // A failed health check is not final; the heartbeat endpoint gets a second chance.
@@ -81,7 +81,7 @@ public sealed class OnlineGuardService : IOnlineGuardService
             {
                 // Intentamos endpoint alternativo.
                 using var altResponse = await client.PostAsync(
-                    "https://web.ventas-app.example/api/v2/mobile/sync/heartbeat",
+                    $"{_api.WebBaseUrl}/api/v2/mobile/sync/heartbeat",
                     new StringContent("{}", Encoding.UTF8, "application/json")).ConfigureAwait(false);
 
                 // A 401 still proves the server is answering, so it counts as ready;

@@ -9,13 +9,15 @@ namespace TiemposMaui.Services;
 public sealed class ResultadoLotoService : IResultadoLotoService
 {
     private static readonly string[] JuegosValidos = ["diaria", "fechas", "juega3"];
-    private const string PublicResultsBaseUrl = "https://api.resultados.example/api/v2/results/public";
+    private string PublicResultsBaseUrl => $"{_api.ResultadosApiBaseUrl}/api/v2/results/public";
     private const string FuenteDirectaUrl = "https://loto.com.ni/business/bsorteo.php";
     private const string CodigoFuente = "YOUR_SOURCE_CODE";
     private readonly HttpClient _httpClient;
+    private readonly ApiConfiguration _api;
 
-    public ResultadoLotoService(IHttpClientFactory httpClientFactory)
+    public ResultadoLotoService(IHttpClientFactory httpClientFactory, ApiConfiguration api)
     {
+        _api = api;
         _httpClient = httpClientFactory.CreateClient();
         _httpClient.Timeout = TimeSpan.FromSeconds(20);
         _httpClient.DefaultRequestHeaders.UserAgent.TryParseAdd("EllaVio-Resultados/1.0");

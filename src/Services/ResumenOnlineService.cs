@@ -8,7 +8,7 @@ namespace TiemposMaui.Services;
 public sealed class ResumenOnlineService : IResumenOnlineService
 {
     private static readonly JsonSerializerOptions JsonOpts = new(JsonSerializerDefaults.Web);
-    private const string ApiBaseUrl = "https://api.resultados.example/api/v2";
+    private string ApiBaseUrl => $"{_api.ResultadosApiBaseUrl}/api/v2";
 
     private readonly ApiConfiguration _api;
     private readonly IAuthService _auth;

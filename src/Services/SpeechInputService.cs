@@ -18,4 +18,7 @@ public sealed partial class SpeechInputService : ISpeechInputService
 
         return Task.FromResult(AndroidSpeechForm.IsRecognitionAvailable(context));
     }
+#if !ANDROID
+    public Task<bool> IsAvailableAsync() => Task.FromResult(false);
+#endif
 }

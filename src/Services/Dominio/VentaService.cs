@@ -193,7 +193,7 @@ public sealed class VentaService : IVentaService
             // afterwards, so the next sale gets the following number.
             var compra = await ConstruirCompraAsync(sorteo, ventas, cliente, esReventado, esTica, esHonduras, esSalvador).ConfigureAwait(false);
             compra.Uuid = Guid.NewGuid().ToString("D");
-            await _compras.AgregarAsync(compra.ToEntity(neto: false, comisionCalculada: false, commitResultado: false, esTica, esHonduras, esSalvador)).ConfigureAwait(false);
+            await _compras.AgregarAsync(compra.ToEntity(esAnulada: false, esParley: false, esJuegaFecha: false, esTica, esHonduras, esSalvador)).ConfigureAwait(false);
 
             // Se persiste el próximo consecutivo de factura.
             var facturaActual = await _configuracion.ObtenerNumeroFacturaAsync().ConfigureAwait(false);
@@ -767,7 +767,7 @@ public sealed class VentaService : IVentaService
                 await GuardarAcumuladoAsync(compra.Sorteo, acumuladoRev, nuevosMontosRev, true, esTica, esHonduras, esSalvador, conexion).ConfigureAwait(false);
             }
 
-            await _compras.AgregarAsync(compra.ToEntity(neto: false, comisionCalculada: false, commitResultado: false, esTica, esHonduras, esSalvador)).ConfigureAwait(false);
+            await _compras.AgregarAsync(compra.ToEntity(esAnulada: false, esParley: false, esJuegaFecha: false, esTica, esHonduras, esSalvador)).ConfigureAwait(false);
 
             // The counter is advanced from its current stored value, not from compra.NumFactura.
             var facturaActual = await _configuracion.ObtenerNumeroFacturaAsync().ConfigureAwait(false);

@@ -1,0 +1,6 @@
+namespace TiemposMaui.Services;
+
+public interface ISpeechInputService
+{
+    Task<bool> IsAvailableAsync();
+}
