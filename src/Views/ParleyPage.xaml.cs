@@ -14,6 +14,7 @@ public partial class ParleyPage : ContentPage
     {
         InitializeComponent();
         BindingContext = _viewModel = viewModel;
+        _viewModel.RutaActual = "parley";
     }
 
     protected override async void OnAppearing()

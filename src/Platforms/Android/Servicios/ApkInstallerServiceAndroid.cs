@@ -81,7 +81,7 @@ public sealed class ApkInstallerServiceAndroid : IApkInstallerService
 
             // The authority must match the FileProvider declared for this app, or GetUriForFile
             // throws and the catch below returns that exception's message as the error.
-            string? authority = $"{global::Android.App.Application.Context.PackageName}.fileProvider";
+            string? authority = $"{(global::Android.App.Application.Context.PackageName)}.fileprovider";
 
             global::Android.Net.Uri uri = FileProvider.GetUriForFile(
                 context,

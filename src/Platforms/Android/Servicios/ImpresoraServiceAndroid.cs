@@ -307,9 +307,9 @@ namespace TiemposMaui.Platforms.Android.Servicios
             }
         }
 
-        public Task<List<(string Nombre, string MacAddress)>> ObtenerDispositivosVinculadosAsync()
+        public Task<List<(string Nombre, string Direccion)>> ObtenerDispositivosVinculadosAsync()
         {
-            var result = new List<(string Nombre, string MacAddress)>();
+            var result = new List<(string Nombre, string Direccion)>();
             var adapter = BluetoothAdapter.DefaultAdapter;
             if (adapter != null && adapter.IsEnabled)
             {

@@ -1,0 +1,11 @@
+using TiemposMaui.ViewModels;
+
+namespace TiemposMaui.Views;
+
+public sealed class ExportarListaSalvadorPage : ExportarListaPage
+{
+    public ExportarListaSalvadorPage(ListaViewModel viewModel) : base(viewModel)
+    {
+        viewModel.RutaActual = "exportarlistasalvador";
+    }
+}
