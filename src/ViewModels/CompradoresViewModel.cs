@@ -115,10 +115,10 @@ public sealed partial class CompradoresViewModel : ViewModelBase
     {
         if (compra is null) return;
 
-        var guardia = await _onlineGuard.EnsureOnlineAsync().ConfigureAwait(true);
-        if (!guardia.IsServerReady)
+        var guardia = await _onlineGuard.EnsureAuthenticatedOnlineAsync().ConfigureAwait(true);
+        if (!guardia.IsServerReady || !string.IsNullOrEmpty(guardia.ErrorMessage))
         {
-            Mensaje = guardia.ErrorMessage;
+            Mensaje = string.IsNullOrEmpty(guardia.ErrorMessage) ? "Sin conexión: no se puede anular." : guardia.ErrorMessage;
             return;
         }
 

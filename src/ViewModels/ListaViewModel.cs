@@ -115,7 +115,7 @@ public sealed partial class ListaViewModel : ViewModelBase
         var captura = vista is null ? null : await vista.CaptureAsync().ConfigureAwait(true);
         if (captura is null)
         {
-            await PaisTiempos.AlertarAsync("Compartir imagen", "No se pudo capturar la imagen de la lista.", "Aceptar").ConfigureAwait(true);
+            await PaisTiempos.AlertarAsync("Compartir imagen", "No se pudo capturar la imagen de la lista.", null, "Aceptar").ConfigureAwait(true);
             return;
         }
 

@@ -31,17 +31,12 @@ internal static class PaisTiempos
         _ => "Nicaragua"
     };
 
-    /// <summary>Alert over the current page, shown on the main thread; true when accepted.</summary>
-    public static Task<bool> AlertarAsync(string titulo, string mensaje, string aceptar, string? cancelar = null) =>
-        MainThread.InvokeOnMainThreadAsync(async () =>
-        {
-            Page? pagina = Shell.Current ?? Application.Current?.MainPage;
-            if (pagina is null) return false;
-            if (cancelar is null)
-            {
-                await pagina.DisplayAlert(titulo, mensaje, aceptar);
-                return true;
-            }
-            return await pagina.DisplayAlert(titulo, mensaje, aceptar, cancelar);
-        });
+    /// <summary>Alert on the page on screen, through its dispatcher (the main thread); true when accepted.</summary>
+    public static Task<bool> AlertarAsync(string titulo, string mensaje, string? aceptar, string cancelar)
+    {
+        Page? pagina = Shell.Current ?? Application.Current?.MainPage;
+        return pagina is null
+            ? Task.FromResult(false)
+            : pagina.Dispatcher.DispatchAsync(() => pagina.DisplayAlert(titulo, mensaje, aceptar, cancelar));
+    }
 }

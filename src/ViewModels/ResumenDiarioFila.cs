@@ -16,7 +16,6 @@ public sealed class ResumenDiarioFila
     public decimal Venta { get; set; }
     public decimal MontoAnulado { get; set; }
     public decimal Premios { get; set; }
-    public int Ganadores { get; set; }
     public string NumeroGanador { get; set; } = string.Empty;
     public string VentaBrutaTexto { get; set; } = string.Empty;
     public string VentaTexto { get; set; } = string.Empty;

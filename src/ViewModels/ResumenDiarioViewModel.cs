@@ -178,7 +178,6 @@ public partial class ResumenDiarioViewModel : ViewModelBase
 
             var premios = ResumenPremiosCalculator.Calcular(ComprasPorFila[fila], sorteo, resultado, multiplicador);
             fila.NumeroGanador = resultado.Resultado;
-            fila.Ganadores = premios.TicketsGanadores;
             fila.Premios = premios.MontoPagar;
         }
 
@@ -226,7 +225,6 @@ public partial class ResumenDiarioViewModel : ViewModelBase
             Venta = f.VentaNeta,
             MontoAnulado = f.MontoAnulado,
             Premios = f.Premios,
-            Ganadores = f.TicketsGanadores,
             NumeroGanador = f.NumeroGanador ?? string.Empty,
             VentaBrutaTexto = FormatearMonto(f.VentaBruta),
             VentaTexto = FormatearMonto(f.VentaNeta),

@@ -22,12 +22,14 @@ internal static class VentaComun
         return string.IsNullOrEmpty(resultado.ErrorMessage) ? "Sin conexión. Las ventas están desactivadas." : resultado.ErrorMessage;
     }
 
-    public static Task<bool> ConfirmarAsync(string titulo, string mensaje) =>
-        MainThread.InvokeOnMainThreadAsync(() =>
-        {
-            Page? pagina = Shell.Current ?? Application.Current?.MainPage;
-            return pagina?.DisplayAlert(titulo, mensaje, "Sí", "No") ?? Task.FromResult(false);
-        });
+    /// <summary>Asks yes/no on the page on screen, through its dispatcher (the main thread).</summary>
+    public static Task<bool> ConfirmarAsync(string titulo, string mensaje)
+    {
+        Page? pagina = Shell.Current ?? Application.Current?.MainPage;
+        return pagina is null
+            ? Task.FromResult(false)
+            : pagina.Dispatcher.DispatchAsync(() => pagina.DisplayAlert(titulo, mensaje, "Sí", "No"));
+    }
 
     public static bool TryMonto(string? texto, out decimal monto) =>
         decimal.TryParse(texto?.Trim(), NumberStyles.Number, CultureInfo.InvariantCulture, out monto) && monto > 0;

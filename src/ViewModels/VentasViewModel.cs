@@ -33,7 +33,6 @@ public partial class VentasViewModel : ViewModelBase
     [ObservableProperty] private string _monto = string.Empty;
     [ObservableProperty] private bool _esReventado;
     [ObservableProperty] private string _montoReventado = string.Empty;
-    [ObservableProperty] private bool _reventadosHabilitado;
     [ObservableProperty] private string _cliente = string.Empty;
     [ObservableProperty] private string _total = "0";
     [ObservableProperty] private string _textoTicket = string.Empty;
@@ -84,7 +83,6 @@ public partial class VentasViewModel : ViewModelBase
     private async Task AparecerAsync()
     {
         Titulo = EsTica ? "Ventas Tica 🇨🇷" : EsHonduras ? "Ventas Honduras 🇭🇳" : EsSalvador ? "Ventas Salvador 🇸🇻" : "Ventas";
-        ReventadosHabilitado = _sesion.ReventadosActivo;
         var repetida = _repeticion.Consumir();
         _estaCargando = true;
         try

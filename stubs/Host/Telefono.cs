@@ -11,7 +11,7 @@ public static class Telefono
     /// </summary>
     public static async Task<Pantalla> EncenderAsync(string carpetaDatos)
     {
-        Android.Runtime.AndroidEntorno.CarpetaDatos = carpetaDatos;
+        AndroidEntorno.CarpetaDatos = carpetaDatos;
         var hilo = EntornoHeadless.Instalar(carpetaDatos);
         Pantalla? pantalla = null;
         await hilo.InvocarAsync(() =>
@@ -19,7 +19,8 @@ public static class Telefono
             var aplicacion = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
             aplicacion.OnCreate();
             pantalla = new Pantalla(aplicacion.Application, aplicacion.Services, EntornoHeadless.Alertas);
-            Android.Runtime.AndroidEntorno.IniciarActividad<MainActivity>();
+            AndroidEntorno.IniciarActividad<MainActivity>();
+            pantalla.Actual();
         });
         await hilo.EsperarCalmaAsync(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(30));
         return pantalla!;

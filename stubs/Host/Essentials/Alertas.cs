@@ -20,8 +20,6 @@ public sealed class Alertas
     /// <summary>Every dialog shown, in order (for tests).</summary>
     public List<Alerta> Historial { get; } = new();
 
-    public event Action<Alerta>? Mostrada;
-
     public Task<bool> MostrarAlerta(Page pagina, AlertArguments a) =>
         Mostrar(new Alerta("alerta", a.Title, a.Message, a.Accept, a.Cancel, []))
             .ContinueWith(t => a.Accept is not null && t.Result == a.Accept, TaskScheduler.Default);
@@ -60,7 +58,6 @@ public sealed class Alertas
             _pendientes.Add(alerta);
             Historial.Add(alerta);
         }
-        Mostrada?.Invoke(alerta);
         return alerta.Respuesta.Task;
     }
 }

@@ -1,10 +1,8 @@
 // Stands in for what the Android platform gives a MAUI app (Essentials, the main thread, dialogs), for the host and the tests.
 using System.Reflection;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Dispatching;
-using Microsoft.Maui.Handlers;
 using Microsoft.Maui.Networking;
 using Microsoft.Maui.Storage;
 

@@ -58,16 +58,32 @@ public sealed class HiloPrincipal : IDispatcherProvider, IDispatcher
 
     public Task InvocarAsync(Action trabajo) => InvocarAsync(() => { trabajo(); return Task.CompletedTask; });
 
-    /// <summary>Waits until no HTTP request is in flight and the main thread has had nothing to do for <paramref name="quieto"/> (at most <paramref name="maximo"/>).</summary>
+    /// <summary>
+    /// Waits until the app has been idle for <paramref name="quieto"/> (at most <paramref name="maximo"/>): nothing run on
+    /// the main thread, no HTTP request in flight and no other work on the thread pool (database calls run there).
+    /// </summary>
     public async Task EsperarCalmaAsync(TimeSpan quieto, TimeSpan maximo)
     {
         var limite = DateTime.UtcNow + maximo;
+        var desde = DateTime.UtcNow;
+        var ejecutadas = Interlocked.Read(ref _ejecutadas);
         while (DateTime.UtcNow < limite)
         {
-            var antes = Interlocked.Read(ref _ejecutadas);
-            await Task.Delay(quieto);
-            if (antes == Interlocked.Read(ref _ejecutadas) && _cola.Count == 0 && Volatile.Read(ref _peticionesHttp) == 0)
+            await Task.Delay(25);
+            ThreadPool.GetMaxThreads(out var maximos, out _);
+            ThreadPool.GetAvailableThreads(out var libres, out _);
+            var ahora = Interlocked.Read(ref _ejecutadas);
+            // This method's own continuation is the one pool thread allowed to be busy.
+            if (ahora != ejecutadas || _cola.Count > 0 || Volatile.Read(ref _peticionesHttp) > 0
+                || maximos - libres > 1 || ThreadPool.PendingWorkItemCount > 0)
+            {
+                ejecutadas = ahora;
+                desde = DateTime.UtcNow;
+            }
+            else if (DateTime.UtcNow - desde >= quieto)
+            {
                 return;
+            }
         }
     }
 

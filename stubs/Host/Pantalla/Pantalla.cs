@@ -10,6 +10,7 @@ public sealed class Pantalla
     private readonly IMauiContext _contexto;
     private readonly Alertas _alertas;
     private readonly Dictionary<(Element Lista, object Item), View> _filas = new();
+    private readonly HashSet<(Element Lista, object Item)> _filasVistas = new();
     private readonly List<InputView> _entradas = new();
     private readonly List<Button> _botones = new();
     private readonly List<Picker> _selectores = new();
@@ -29,8 +30,6 @@ public sealed class Pantalla
             if (e.Element is Window ventana) Conectar(ventana);
         };
     }
-
-    public Alertas Alertas => _alertas;
 
     private void Conectar(Window ventana)
     {
@@ -86,7 +85,7 @@ public sealed class Pantalla
         foreach (var linea in Recorrer(pagina))
             texto.AppendLine(linea);
         if (Shell.Current is { } shell && MenuDisponible(shell))
-            texto.AppendLine("menú: " + string.Join(" | ", ElementosMenu(shell).Select(Titulo)));
+            texto.AppendLine("[menú]");
         if (_alertas.Actual is { } alerta)
         {
             texto.AppendLine($"** {alerta.Tipo}: {alerta.Titulo}");
@@ -146,6 +145,7 @@ public sealed class Pantalla
         if (Bloqueada(out var aviso)) return aviso;
         Actual();
         if (Shell.Current is not { } shell || !MenuDisponible(shell)) return "esta pantalla no tiene menú";
+        if (titulo.Length == 0) return "menú: " + string.Join(" | ", ElementosMenu(shell).Select(Titulo));
         var elemento = ElementosMenu(shell).FirstOrDefault(e => Igual(Titulo(e), titulo));
         if (elemento is null) return $"el menú no tiene \"{titulo}\"";
         await ((IShellController)shell).OnFlyoutItemSelectedAsync(elemento);
@@ -186,8 +186,12 @@ public sealed class Pantalla
         _botones.Clear();
         _selectores.Clear();
         _interruptores.Clear();
+        _filasVistas.Clear();
         var lineas = new List<string>();
         if (pagina is not null) Visitar(pagina, lineas);
+        // Views of items no longer listed are let go.
+        foreach (var clave in _filas.Keys.Where(c => !_filasVistas.Contains(c)).ToList())
+            _filas.Remove(clave);
         return lineas;
     }
 
@@ -299,6 +303,7 @@ public sealed class Pantalla
     /// <summary>The view of a list item, made from the list's template once per item and bound to it.</summary>
     private View Vista(Element lista, DataTemplate? plantilla, object item, string tipo = "")
     {
+        _filasVistas.Add((lista, (tipo, item)));
         if (_filas.TryGetValue((lista, (tipo, item)), out var vista)) return vista;
         if (plantilla is DataTemplateSelector selector) plantilla = selector.SelectTemplate(item, lista);
         vista = plantilla?.CreateContent() switch
