@@ -17,6 +17,7 @@ if (opciones.TryGetValue("printers", out var impresoras))
 
 var pantalla = await Telefono.EncenderAsync(carpeta);
 var hilo = EntornoHeadless.Hilo;
+await hilo.EsperarCalmaAsync(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(30));
 const string Ayuda = "órdenes: show | type N TEXTO | tap TEXTO [N] | pick N OPCIÓN | toggle N | menu [TÍTULO] | ok [TEXTO] | cancel | quit";
 Console.WriteLine($"app en marcha, datos en {carpeta}");
 Console.WriteLine(Ayuda);

@@ -7,7 +7,7 @@ public static class Telefono
 {
     /// <summary>
     /// Starts the app over <paramref name="carpetaDatos"/> as Android does (MainApplication.OnCreate, then
-    /// MainActivity, whose window runs App.OnStart) and returns its screen once the start has settled.
+    /// MainActivity, whose window runs App.OnStart) and returns its screen; the start goes on in the background.
     /// </summary>
     public static async Task<Pantalla> EncenderAsync(string carpetaDatos)
     {
@@ -22,7 +22,6 @@ public static class Telefono
             AndroidEntorno.IniciarActividad<MainActivity>();
             pantalla.Actual();
         });
-        await hilo.EsperarCalmaAsync(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(30));
         return pantalla!;
     }
 }

@@ -44,7 +44,9 @@ public sealed class AppPrueba
         AndroidEntorno.Impresoras = [("Impresora", Mac)];
         while (EntornoHeadless.Alertas.Responder(true)) { }
         var pantalla = await Telefono.EncenderAsync(carpeta);
-        while (EntornoHeadless.Alertas.Responder(true)) { }
+        // The start stops at the integrity check with its alert.
+        for (var i = 0; i < 600 && !EntornoHeadless.Alertas.Responder(true); i++)
+            await Task.Delay(25);
         return new AppPrueba { Services = IPlatformApplication.Current!.Services, Carpeta = carpeta, Backend = backend, Pantalla = pantalla };
     }
 

@@ -99,9 +99,9 @@ public sealed class RegistrosTests
         Assert.Contains("--------REV--------", compartido);
 
         await EntornoHeadless.Hilo.InvocarAsync(() => vm.RepetirFacturaCommand.ExecuteAsync(compra));
-        await EntornoHeadless.Hilo.EsperarCalmaAsync(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(30));
         Assert.Equal("//ventas", Shell.Current.CurrentState.Location.ToString());
         var venta = (VentasViewModel)Shell.Current.CurrentPage.BindingContext;
+        await AppRegistros.EsperarAsync(() => venta.Lineas.Count > 0);
         var linea = Assert.Single(venta.Lineas);
         Assert.Equal((5, 100m, 20m), (linea.Numero, linea.Monto, linea.Reventado));
     }
@@ -230,13 +230,18 @@ public sealed class RegistrosTests
             var alertas = EntornoHeadless.Alertas;
             var antes = alertas.Historial.Count;
             var tarea = EntornoHeadless.Hilo.InvocarAsync(accion);
-            for (var i = 0; i < 300 && alertas.Historial.Count == antes; i++)
-                await Task.Delay(20);
+            await EsperarAsync(() => alertas.Historial.Count > antes);
             var alerta = alertas.Historial[^1];
             Assert.Same(alerta, alertas.Actual);
             alertas.Responder(aceptar);
             await tarea;
             return alerta;
+        }
+
+        public static async Task EsperarAsync(Func<bool> condicion)
+        {
+            for (var i = 0; i < 300 && !condicion(); i++)
+                await Task.Delay(20);
         }
 
         private static string IniciarBackend()

@@ -1,10 +1,5 @@
-using System.Net;
-using System.Net.Http.Json;
-using System.Net.Sockets;
-using Android.Runtime;
 using TiemposMaui.Data.Entities;
 using TiemposMaui.Data.Repositories;
-using TiemposMaui.Host;
 using TiemposMaui.Services;
 using TiemposMaui.ViewModels;
 using TiemposMaui.Views;
@@ -19,11 +14,11 @@ public sealed class SorteosTests
     public async Task NumeroPremiado_CargaElResultadoOficialCalculaPremiosYCierraElSorteo(
         Type pagina, string pais, string juego, string sorteo, string hora, bool esTica)
     {
-        var app = AppSorteos.Crear();
-        await app.ComprarAsync(new CompraEntity { NumFactura = "1", Sorteo = sorteo, Ventas = "100 x 45;", EsTica = esTica });
-        await app.ComprarAsync(new CompraEntity { NumFactura = "2", Sorteo = sorteo, Ventas = "50 x 12;", EsTica = esTica });
+        var app = await AppPrueba.CrearAsync();
+        await app.Get<ICompraRepository>().AgregarAsync(new CompraEntity { NumFactura = "1", Sorteo = sorteo, Ventas = "100 x 45;", EsTica = esTica });
+        await app.Get<ICompraRepository>().AgregarAsync(new CompraEntity { NumFactura = "2", Sorteo = sorteo, Ventas = "50 x 12;", EsTica = esTica });
         // The same number on another country's ticket of that name does not win here.
-        await app.ComprarAsync(new CompraEntity { NumFactura = "3", Sorteo = sorteo, Ventas = "10 x 45;", EsTica = !esTica });
+        await app.Get<ICompraRepository>().AgregarAsync(new CompraEntity { NumFactura = "3", Sorteo = sorteo, Ventas = "10 x 45;", EsTica = !esTica });
         await app.PublicarResultadoAsync(pais, juego, new { hora, resultado = "45" });
         var vm = app.Modelo<NumeroPremiadoViewModel>(pagina);
 
@@ -33,13 +28,13 @@ public sealed class SorteosTests
 
         Assert.Equal("1", Assert.Single(vm.Ganadores).NumFactura);
         Assert.Equal("8000", vm.PremioTotal); // 100 x 80
-        Assert.Equal(DateTime.Today.AddDays(1), (await app.Sorteos.ObtenerPorNombreAsync(sorteo))!.CerradoHasta);
+        Assert.Equal(DateTime.Today.AddDays(1), (await app.Get<ISorteoRepository>().ObtenerPorNombreAsync(sorteo))!.CerradoHasta);
     }
 
     [Fact]
     public async Task NumeroPremiado_SinResultadoPublicadoLoDiceYNoCalculaSinNumero()
     {
-        var app = AppSorteos.Crear();
+        var app = await AppPrueba.CrearAsync();
         var vm = app.Modelo<NumeroPremiadoViewModel>(typeof(NumeroPremiadoSalvadorPage));
 
         await vm.AparecerCommand.ExecuteAsync(null);
@@ -48,15 +43,15 @@ public sealed class SorteosTests
 
         await vm.CalcularCommand.ExecuteAsync(null);
         Assert.Equal("Debe digitar el número premiado.", vm.Mensaje);
-        Assert.Null((await app.Sorteos.ObtenerPorNombreAsync("Salvador 11am"))!.CerradoHasta);
+        Assert.Null((await app.Get<ISorteoRepository>().ObtenerPorNombreAsync("Salvador 11am"))!.CerradoHasta);
     }
 
     [Fact]
     public async Task Juega3_GanadoresDelResultadoOficialTica()
     {
-        var app = AppSorteos.Crear();
-        await app.ComprarAsync(new CompraEntity { NumFactura = "1", Sorteo = "Juega 3 Tica 1pm", Ventas = "10 x 123;20 x 321;", EsParley = true, EsTica = true });
-        await app.ComprarAsync(new CompraEntity { NumFactura = "2", Sorteo = "Juega 3 Tica 1pm", Ventas = "5 x 124;", EsParley = true, EsTica = true });
+        var app = await AppPrueba.CrearAsync();
+        await app.Get<ICompraRepository>().AgregarAsync(new CompraEntity { NumFactura = "1", Sorteo = "Juega 3 Tica 1pm", Ventas = "10 x 123;20 x 321;", EsParley = true, EsTica = true });
+        await app.Get<ICompraRepository>().AgregarAsync(new CompraEntity { NumFactura = "2", Sorteo = "Juega 3 Tica 1pm", Ventas = "5 x 124;", EsParley = true, EsTica = true });
         await app.PublicarResultadoAsync("costarica", "monazos3", new { hora = "13:00", resultado = "123" });
         var vm = app.Modelo<ParleyGanadoresViewModel>(typeof(ParleyGanadoresTicaPage));
 
@@ -72,9 +67,9 @@ public sealed class SorteosTests
     [Fact]
     public async Task JuegaFecha_GanadoresDelResultadoOficial()
     {
-        var app = AppSorteos.Crear();
-        await app.ComprarAsync(new CompraEntity { NumFactura = "1", Sorteo = "Juega Fecha Nicaragua 11am", Ventas = "20 x 07/Marzo;", EsJuegaFecha = true });
-        await app.ComprarAsync(new CompraEntity { NumFactura = "2", Sorteo = "Juega Fecha Nicaragua 11am", Ventas = "20 x 07/Abril;", EsJuegaFecha = true });
+        var app = await AppPrueba.CrearAsync();
+        await app.Get<ICompraRepository>().AgregarAsync(new CompraEntity { NumFactura = "1", Sorteo = "Juega Fecha Nicaragua 11am", Ventas = "20 x 07/Marzo;", EsJuegaFecha = true });
+        await app.Get<ICompraRepository>().AgregarAsync(new CompraEntity { NumFactura = "2", Sorteo = "Juega Fecha Nicaragua 11am", Ventas = "20 x 07/Abril;", EsJuegaFecha = true });
         await app.PublicarResultadoAsync("nicaragua", "fechas", new { hora = "11:00", resultado = "07-MAR", dia = 7, mes = 3 });
         var vm = app.Modelo<JuegaFechaGanadoresViewModel>(typeof(JuegaFechaGanadoresPage));
 
@@ -95,7 +90,7 @@ public sealed class SorteosTests
         "Juega Fecha Nicaragua 11am|Juega Fecha Nicaragua 3pm|Juega Fecha Nicaragua Sábado 6pm|Juega Fecha Nicaragua 9pm")]
     public async Task PantallaDeSorteos_ListaSoloLosSuyos(Type pagina, string titulo, string nombres)
     {
-        var app = AppSorteos.Crear();
+        var app = await AppPrueba.CrearAsync();
         var vm = app.Modelo<SorteosListaViewModel>(pagina);
 
         await vm.CargarCommand.ExecuteAsync(null);
@@ -107,14 +102,14 @@ public sealed class SorteosTests
     [Fact]
     public async Task Sorteos_AgregaYEditaUnSorteoDelPais()
     {
-        var app = AppSorteos.Crear();
+        var app = await AppPrueba.CrearAsync();
         var vm = app.Modelo<SorteosViewModel>(typeof(SorteosHondurasPage));
         await vm.CargarCommand.ExecuteAsync(null);
         (vm.Nombre, vm.Primero, vm.Comision) = ("Honduras Especial", "70", "10");
 
         await vm.AgregarCommand.ExecuteAsync(null);
         Assert.Equal(("Honduras Especial", ""), (vm.Sorteos.Last().Nombre, vm.Nombre));
-        var nuevo = (await app.Sorteos.ObtenerPorNombreAsync("Honduras Especial"))!;
+        var nuevo = (await app.Get<ISorteoRepository>().ObtenerPorNombreAsync("Honduras Especial"))!;
         Assert.Equal((true, 70, 10m), (nuevo.EsHonduras, nuevo.Primero, nuevo.Comision));
 
         (vm.Nombre, vm.Primero, vm.Segundo) = ("Honduras Especial", "75", "20");
@@ -123,7 +118,7 @@ public sealed class SorteosTests
         await vm.GuardarCambiosCommand.ExecuteAsync(null);
 
         Assert.Equal((false, "Sorteo Honduras Especial actualizado."), (vm.Editando, vm.Mensaje));
-        var editado = (await app.Sorteos.ObtenerPorNombreAsync("Honduras Especial"))!;
+        var editado = (await app.Get<ISorteoRepository>().ObtenerPorNombreAsync("Honduras Especial"))!;
         Assert.Equal((75, 20, 0m, nuevo.Consecutivo), (editado.Primero, editado.Segundo, editado.Comision, editado.Consecutivo));
         Assert.Equal((75, 20), (vm.Sorteos.Last().Primero, vm.Sorteos.Last().Segundo));
     }
@@ -131,7 +126,7 @@ public sealed class SorteosTests
     [Fact]
     public async Task Sorteos_RechazaNombresRepetidosOficialesYValoresInvalidos()
     {
-        var app = AppSorteos.Crear();
+        var app = await AppPrueba.CrearAsync();
         var vm = app.Modelo<SorteosViewModel>(typeof(SorteosTicaPage));
         await vm.CargarCommand.ExecuteAsync(null);
 
@@ -148,65 +143,7 @@ public sealed class SorteosTests
         (vm.Nombre, vm.Primero, vm.Comision) = ("Tica Especial", "80", "150");
         await vm.AgregarCommand.ExecuteAsync(null);
         Assert.StartsWith("Los multiplicadores deben ser enteros", vm.Mensaje);
-        Assert.Null(await app.Sorteos.ObtenerPorNombreAsync("Tica Especial"));
-        Assert.Equal(80, (await app.Sorteos.ObtenerPorNombreAsync("Tica 1pm"))!.Primero);
-    }
-
-    /// <summary>The app from its container over a fresh data folder, with the backend stand-in on loopback.</summary>
-    private sealed class AppSorteos
-    {
-        private static readonly Lazy<string> Backend = new(IniciarBackend);
-
-        public required IServiceProvider Services { get; init; }
-
-        public ISorteoRepository Sorteos => Get<ISorteoRepository>();
-
-        public static AppSorteos Crear()
-        {
-            var carpeta = Path.Combine(Path.GetTempPath(), "sorteos-" + Guid.NewGuid().ToString("N"));
-            EntornoHeadless.Instalar(carpeta);
-            AndroidEntorno.CarpetaDatos = carpeta;
-            var api = ApiConfiguration.Default;
-            api.SalesApiBaseUrl = api.WebBaseUrl = api.ResultadosApiBaseUrl = Backend.Value;
-            var app = new AppSorteos { Services = MauiProgram.CreateMauiApp().Services };
-            app.Get<IApplication>(); // the App and its styles, which the pages use
-            return app;
-        }
-
-        public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
-
-        /// <summary>The view model of the page the container makes (the page sets its route).</summary>
-        public T Modelo<T>(Type pagina) => (T)((Page)Services.GetRequiredService(pagina)).BindingContext;
-
-        public Task ComprarAsync(CompraEntity compra) => Get<ICompraRepository>().AgregarAsync(compra);
-
-        /// <summary>Posts today's official result (hora, resultado, dia, mes) for the country and game key.</summary>
-        public async Task PublicarResultadoAsync(string pais, string juego, object campos)
-        {
-            var cuerpo = System.Text.Json.JsonSerializer.SerializeToNode(campos)!.AsObject();
-            cuerpo["fecha"] = DateTime.Today.ToString("yyyy-MM-dd");
-            cuerpo["juego"] = juego;
-            cuerpo["numero_sorteo"] = "100";
-            using var http = new HttpClient();
-            (await http.PostAsJsonAsync($"{Backend.Value}/api/v2/results/public/{pais}/resultados/{juego}", cuerpo)).EnsureSuccessStatusCode();
-        }
-
-        private static string IniciarBackend()
-        {
-            var escucha = new TcpListener(IPAddress.Loopback, 0);
-            escucha.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)escucha.LocalEndpoint).Port}";
-            escucha.Stop();
-            var datos = Path.Combine(Path.GetTempPath(), "sorteos-backend-" + Guid.NewGuid().ToString("N"));
-            var entrada = System.Reflection.Assembly.Load("Backend").EntryPoint!;
-            new Thread(() => entrada.Invoke(null, [new[] { "--urls", url, "--data", datos }])) { IsBackground = true }.Start();
-            using var http = new HttpClient();
-            for (var i = 0; i < 100; i++)
-            {
-                try { if (http.GetAsync($"{url}/api/v2/health/live").Result.IsSuccessStatusCode) return url; }
-                catch (AggregateException) { Thread.Sleep(100); }
-            }
-            throw new InvalidOperationException("El backend no arrancó.");
-        }
+        Assert.Null(await app.Get<ISorteoRepository>().ObtenerPorNombreAsync("Tica Especial"));
+        Assert.Equal(80, (await app.Get<ISorteoRepository>().ObtenerPorNombreAsync("Tica 1pm"))!.Primero);
     }
 }

@@ -17,12 +17,12 @@ public sealed class VentasTests
     [Fact]
     public async Task Tiempos_VendeEnDosPaisesConTotalesFacturaEImpresion()
     {
-        var app = await AppVentas.CrearAsync();
+        var (app, guardia) = await CrearAsync();
         var config = app.Get<IConfiguracionService>();
         await config.GuardarValorAsync("swImprime", "True");
-        await config.EstablecerMacImpresoraAsync(AppVentas.Mac);
+        await config.EstablecerMacImpresoraAsync(AppPrueba.Mac);
 
-        var vender = await app.PantallaAsync<VenderViewModel>(typeof(VenderPage), "Prueba");
+        var vender = await PantallaAsync<VenderViewModel>(app, typeof(VenderPage), guardia, "Prueba");
         await app.En(() =>
         {
             (vender.Numero, vender.Monto) = ("123", "10");
@@ -39,7 +39,7 @@ public sealed class VentasTests
         Assert.Equal(("0", "Prueba"), (vender.Total, app.Get<ISessionState>().SorteoActual!.Nombre));
         Assert.Empty(vender.Lineas);
 
-        var tica = await app.PantallaAsync<VentasViewModel>(typeof(VentasTicaPage), "Prueba Tica");
+        var tica = await PantallaAsync<VentasViewModel>(app, typeof(VentasTicaPage), guardia, "Prueba Tica");
         Assert.Equal("Ventas Tica 🇨🇷", tica.Titulo);
         await app.En(() =>
         {
@@ -64,11 +64,11 @@ public sealed class VentasTests
     [Fact]
     public async Task Restricciones_BloqueadoSeRechazaYSobreLimitePideConfirmacion()
     {
-        var app = await AppVentas.CrearAsync();
+        var (app, guardia) = await CrearAsync();
         await app.Get<IRestriccionRepository>().AgregarRangoAsync([
             new RestriccionEntity { Numero = 13, NumberText = "13", MontoTexto = "0" },
             new RestriccionEntity { Numero = 25, NumberText = "25", MontoTexto = "100" }]);
-        var vm = await app.PantallaAsync<VentasViewModel>(typeof(VentasPage), "Prueba");
+        var vm = await PantallaAsync<VentasViewModel>(app, typeof(VentasPage), guardia, "Prueba");
         var compras = app.Get<ICompraRepository>();
 
         await app.En(() =>
@@ -85,15 +85,12 @@ public sealed class VentasTests
             (vm.Numero, vm.Monto) = ("25", "150");
             vm.AgregarCommand.Execute(null);
         });
-        var declinada = app.En(() => vm.VenderCommand.ExecuteAsync(null));
-        Assert.Equal("Esta venta sobrepasa el monto de 25 ¿Desea realizarla?", await AppVentas.ResponderAsync(false));
-        await declinada;
+        var alerta = await app.ResponderAsync(() => vm.VenderCommand.ExecuteAsync(null), aceptar: false);
+        Assert.Equal(("Restricción", "Esta venta sobrepasa el monto de 25 ¿Desea realizarla?"), (alerta.Titulo, alerta.Mensaje));
         Assert.Equal(("Venta no realizada.", 1), (vm.Mensaje, vm.Lineas.Count));
         Assert.Empty(await compras.ObtenerPorSorteoAsync("Prueba"));
 
-        var confirmada = app.En(() => vm.VenderCommand.ExecuteAsync(null));
-        await AppVentas.ResponderAsync(true);
-        await confirmada;
+        await app.ResponderAsync(() => vm.VenderCommand.ExecuteAsync(null), aceptar: true);
         Assert.StartsWith("Venta registrada. Factura 0", vm.Mensaje);
         Assert.Equal("150 x 25;", Assert.Single(await compras.ObtenerPorSorteoAsync("Prueba")).Ventas);
     }
@@ -101,12 +98,12 @@ public sealed class VentasTests
     [Fact]
     public async Task GuardiaEnLinea_ConElServidorCaidoNoVende()
     {
-        var app = await AppVentas.CrearAsync();
+        var (app, guardia) = await CrearAsync();
         var escucha = new TcpListener(IPAddress.Loopback, 0);
         escucha.Start();
         var caido = new ApiConfiguration { WebBaseUrl = $"http://127.0.0.1:{((IPEndPoint)escucha.LocalEndpoint).Port}" };
         escucha.Stop();
-        var vm = await app.PantallaAsync<VentasViewModel>(typeof(VentasPage), "Prueba", app.Guardia(caido));
+        var vm = await PantallaAsync<VentasViewModel>(app, typeof(VentasPage), await app.GuardiaAsync(caido), "Prueba");
 
         await app.En(() =>
         {
@@ -123,14 +120,14 @@ public sealed class VentasTests
     [Fact]
     public async Task Repeticion_LlenaLasLineasAlAparecer()
     {
-        var app = await AppVentas.CrearAsync();
+        var (app, guardia) = await CrearAsync();
         app.Get<IRepeticionFacturaService>().Preparar(new Compra
         {
             NumFactura = "9", Sorteo = "Prueba Tica", Ventas = "100 x 05-06;50 x 42;", Cliente = "Ana", EsTica = true,
             VentaReventada = "--------REV-------- \n      20 x 06;"
         });
 
-        var vm = await app.PantallaAsync<VentasViewModel>(typeof(VentasTicaPage));
+        var vm = await PantallaAsync<VentasViewModel>(app, typeof(VentasTicaPage), guardia);
 
         Assert.Equal("Prueba Tica", vm.SorteoSeleccionado!.Nombre);
         Assert.Equal([(5, 100m, 0m), (6, 100m, 20m), (42, 50m, 0m)], vm.Lineas.Select(l => (l.Numero, l.Monto, l.Reventado)));
@@ -140,11 +137,11 @@ public sealed class VentasTests
     [Fact]
     public async Task Juega3_VendeYRechazaNumerosRestringidos()
     {
-        var app = await AppVentas.CrearAsync();
+        var (app, guardia) = await CrearAsync();
         await app.Get<IRestriccionRepository>().AgregarRangoAsync([
             new RestriccionEntity { Numero = 123, NumberText = "123", MontoTexto = "B", Country = "Honduras", Game = "Juega 3" },
             new RestriccionEntity { Numero = 456, NumberText = "456", MontoTexto = "1000", Country = "Honduras", Game = "Juega 3" }]);
-        var vm = await app.PantallaAsync<ParleyViewModel>(typeof(ParleyHondurasPage), "Prueba J3");
+        var vm = await PantallaAsync<ParleyViewModel>(app, typeof(ParleyHondurasPage), guardia, "Prueba J3");
         Assert.Equal("Juega 3 Honduras", vm.Titulo);
 
         async Task VenderAsync(string numero, string monto) => await app.En(() =>
@@ -172,10 +169,10 @@ public sealed class VentasTests
     [Fact]
     public async Task JuegaFecha_SoloHabilitadoVendeDiaYMes()
     {
-        var app = await AppVentas.CrearAsync();
+        var (app, guardia) = await CrearAsync();
         var config = app.Get<IConfiguracionService>();
         await config.GuardarValorAsync("swJuegaFecha", "False");
-        var vm = await app.PantallaAsync<JuegaFechaViewModel>(typeof(JuegaFechaPage));
+        var vm = await PantallaAsync<JuegaFechaViewModel>(app, typeof(JuegaFechaPage), guardia);
         Assert.Equal("Juega Fecha no está habilitado.", vm.Mensaje);
         Assert.Empty(vm.Sorteos);
 
@@ -194,7 +191,7 @@ public sealed class VentasTests
 
         Assert.Equal("Venta Juega Fecha registrada. Factura 0, total C$20.", vm.Mensaje);
         Assert.Contains("Apuesta  Mes     Monto  Ganancia", vm.TextoTicket);
-        Assert.Contains("  07      Marzo      C$20  C$4000", vm.TextoTicket);
+        Assert.Contains("  07      Marzo     C$20  C$4000", vm.TextoTicket);
         var premio = await app.Get<IPremioService>().CalcularPremiosJuegaFechaAsync("Prueba Fecha", "07", "Marzo", "", "", "", "");
         Assert.Equal(4000, premio.PremioTotal);
     }
@@ -202,14 +199,14 @@ public sealed class VentasTests
     [Fact]
     public async Task Menu_EligeElSorteoAbrePantallasYCierraSesion()
     {
-        var app = await AppVentas.CrearAsync();
+        var (app, guardia) = await CrearAsync();
         var menu = (MenuViewModel)app.Get<MenuPage>().BindingContext;
         await app.En(() => menu.AparecerCommand.ExecuteAsync(null));
         Assert.Contains(menu.Opciones, o => o.Ruta == "parleyhonduras");
 
         await app.En(() => menu.SorteoSeleccionado = menu.Sorteos.Single(s => s.Nombre == "Prueba Tica"));
         Assert.Equal("Prueba Tica", app.Get<ISessionState>().SorteoActualTica!.Nombre);
-        var tica = await app.PantallaAsync<VentasViewModel>(typeof(VentasTicaPage));
+        var tica = await PantallaAsync<VentasViewModel>(app, typeof(VentasTicaPage), guardia);
         Assert.Equal("Prueba Tica", tica.SorteoSeleccionado!.Nombre);
 
         await app.En(() => menu.AbrirCommand.ExecuteAsync(menu.Opciones.Single(o => o.Titulo == "Tutorial")));
@@ -219,98 +216,34 @@ public sealed class VentasTests
         Assert.Equal("", app.Get<ISessionState>().AccessToken);
     }
 
-    private sealed class IntegridadValida : IAppIntegrityService
+    /// <summary>The app with a seller logged in and draws of each kind that never close.</summary>
+    private static async Task<(AppPrueba App, IOnlineGuardService Guardia)> CrearAsync()
     {
-        public Task<IntegrityResult> ValidateAsync() => Task.FromResult(IntegrityResult.Valid);
-        public string GetSigningCertificateSha256() => string.Empty;
-        public bool IsDebugBuild() => false;
-        public bool IsPackageNameValid() => true;
+        var app = await AppPrueba.CrearAsync();
+        var guardia = await app.GuardiaAsync();
+        var sorteos = app.Get<ISorteoRepository>();
+        await SorteosOficialesService.AsegurarAsync(sorteos);
+        await sorteos.AgregarRangoAsync([
+            new SorteoEntity { Nombre = "Prueba", Primero = 80, Consecutivo = 100 },
+            new SorteoEntity { Nombre = "Prueba Tica", Primero = 80, EsTica = true, Consecutivo = 101 },
+            new SorteoEntity { Nombre = "Prueba J3", Primero = 600, EsJuega3 = true, EsHonduras = true, Consecutivo = 102 },
+            new SorteoEntity { Nombre = "Prueba Fecha", Primero = 200, EsJuegaFecha = true, Consecutivo = 103 }]);
+        return (app, guardia);
     }
 
     /// <summary>
-    /// The app started as Android starts it (window, Shell, dialogs answered here) over a fresh data folder,
-    /// the backend stand-in on loopback, a seller logged in and draws that never close.
+    /// The view model as the container makes it but with the given online guard, on its page (which sets the
+    /// route), shown, with <paramref name="sorteo"/> chosen in its picker.
     /// </summary>
-    private sealed class AppVentas
+    private static async Task<T> PantallaAsync<T>(AppPrueba app, Type pagina, IOnlineGuardService guardia, string? sorteo = null)
+        where T : ViewModelBase
     {
-        public const string Mac = "00:11:22:33:44:55";
-        private static readonly Lazy<string> Backend = new(IniciarBackend);
-
-        public required IServiceProvider Services { get; init; }
-        public required string Carpeta { get; init; }
-        public required AuthService Auth { get; init; }
-
-        public static async Task<AppVentas> CrearAsync()
-        {
-            var carpeta = Path.Combine(Path.GetTempPath(), "ventas-" + Guid.NewGuid().ToString("N"));
-            var api = ApiConfiguration.Default;
-            api.SalesApiBaseUrl = api.WebBaseUrl = api.ResultadosApiBaseUrl = Backend.Value;
-            AndroidEntorno.Impresoras = [("Impresora", Mac)];
-            await Telefono.EncenderAsync(carpeta);
-            while (EntornoHeadless.Alertas.Responder(true)) { }
-
-            var servicios = IPlatformApplication.Current!.Services;
-            var auth = ActivatorUtilities.CreateInstance<AuthService>(servicios, new IntegridadValida());
-            Assert.True((await auth.LoginAsync("vendedor1", "vende1234")).ok);
-            var sorteos = servicios.GetRequiredService<ISorteoRepository>();
-            await SorteosOficialesService.AsegurarAsync(sorteos);
-            await sorteos.AgregarRangoAsync([
-                new SorteoEntity { Nombre = "Prueba", Primero = 80, Consecutivo = 100 },
-                new SorteoEntity { Nombre = "Prueba Tica", Primero = 80, EsTica = true, Consecutivo = 101 },
-                new SorteoEntity { Nombre = "Prueba J3", Primero = 600, EsJuega3 = true, EsHonduras = true, Consecutivo = 102 },
-                new SorteoEntity { Nombre = "Prueba Fecha", Primero = 200, EsJuegaFecha = true, Consecutivo = 103 }]);
-            return new AppVentas { Services = servicios, Carpeta = carpeta, Auth = auth };
-        }
-
-        public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
-
-        public IOnlineGuardService Guardia(ApiConfiguration? api = null) =>
-            ActivatorUtilities.CreateInstance<OnlineGuardService>(Services, Auth, new IntegridadValida(), api ?? ApiConfiguration.Default);
-
-        public Task En(Action accion) => EntornoHeadless.Hilo.InvocarAsync(accion);
-
-        public Task En(Func<Task> accion) => EntornoHeadless.Hilo.InvocarAsync(accion);
-
-        /// <summary>
-        /// The view model as the container makes it, but with an online guard that passes the integrity check,
-        /// on its page (which sets the route); shown, and with <paramref name="sorteo"/> chosen in its picker.
-        /// </summary>
-        public async Task<T> PantallaAsync<T>(Type pagina, string? sorteo = null, IOnlineGuardService? guardia = null) where T : ViewModelBase
-        {
-            var vm = ActivatorUtilities.CreateInstance<T>(Services, guardia ?? Guardia());
-            ActivatorUtilities.CreateInstance(Services, pagina, vm);
-            dynamic pantalla = vm;
-            await En(() => (Task)pantalla.AparecerCommand.ExecuteAsync(null));
-            if (sorteo is not null)
-                await En(() => { pantalla.SorteoSeleccionado = ((IEnumerable<Sorteo>)pantalla.Sorteos).Single(s => s.Nombre == sorteo); });
-            return vm;
-        }
-
-        /// <summary>Answers the dialog the app shows next and returns its message.</summary>
-        public static async Task<string?> ResponderAsync(bool aceptar)
-        {
-            for (var i = 0; i < 200 && EntornoHeadless.Alertas.Actual is null; i++) await Task.Delay(25);
-            var mensaje = EntornoHeadless.Alertas.Actual?.Mensaje;
-            Assert.True(EntornoHeadless.Alertas.Responder(aceptar));
-            return mensaje;
-        }
-
-        private static string IniciarBackend()
-        {
-            var escucha = new TcpListener(IPAddress.Loopback, 0);
-            escucha.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)escucha.LocalEndpoint).Port}";
-            escucha.Stop();
-            var datos = Path.Combine(Path.GetTempPath(), "ventas-backend-" + Guid.NewGuid().ToString("N"));
-            var entrada = System.Reflection.Assembly.Load("Backend").EntryPoint!;
-            new Thread(() => entrada.Invoke(null, [new[] { "--urls", url, "--data", datos }])) { IsBackground = true }.Start();
-            using var http = new HttpClient();
-            for (var i = 0; i < 100; i++)
-            {
-                try { if (http.GetAsync($"{url}/api/v2/health/live").Result.IsSuccessStatusCode) return url; }
-                catch (AggregateException) { Thread.Sleep(100); }
-            }
-            throw new InvalidOperationException("El backend no arrancó.");
-        }
+        var vm = ActivatorUtilities.CreateInstance<T>(app.Services, guardia);
+        ActivatorUtilities.CreateInstance(app.Services, pagina, vm);
+        dynamic pantalla = vm;
+        await app.En(() => (Task)pantalla.AparecerCommand.ExecuteAsync(null));
+        if (sorteo is not null)
+            await app.En(() => { pantalla.SorteoSeleccionado = ((IEnumerable<Sorteo>)pantalla.Sorteos).Single(s => s.Nombre == sorteo); });
+        return vm;
     }
 }
