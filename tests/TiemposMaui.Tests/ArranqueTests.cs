@@ -30,6 +30,7 @@ public sealed class ArranqueTests
         await app.En(() => Shell.Current!.GoToAsync("//menu"));
 
         // The same start (App.OnStart through the window's lifecycle) with only the integrity check swapped.
+        var alertas = EntornoHeadless.Alertas.Historial.Count;
         await app.En(() =>
         {
             var nueva = ActivatorUtilities.CreateInstance<App>(app.Services, new IntegridadValida());
@@ -40,7 +41,7 @@ public sealed class ArranqueTests
             || (await sorteos.ObtenerTodosAsync()).Count == 0); i++)
             await Task.Delay(20);
 
-        Assert.Equal("//login", Shell.Current!.CurrentState.Location.OriginalString);
+        Assert.Equal(("//login", alertas), (Shell.Current!.CurrentState.Location.OriginalString, EntornoHeadless.Alertas.Historial.Count));
         Assert.Equal("TIEMPOS LA SUERTE", await app.Get<IConfiguracionService>().ObtenerTiemposAsync());
         Assert.Equal("True", await app.Get<IConfiguracionRepository>().ObtenerAsync("MigracionCompletada", ""));
         var nombres = (await sorteos.ObtenerTodosAsync()).Select(s => s.Nombre).ToList();

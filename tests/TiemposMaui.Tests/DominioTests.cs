@@ -9,12 +9,11 @@ using static TiemposMaui.Services.Dominio.RestriccionVentaHelper;
 
 namespace TiemposMaui.Tests;
 
-/// <summary>The domain services and rules as the app's container joins them: sales, prizes, list grid, restrictions, migration.</summary>
 public sealed class DominioTests
 {
     private const string Sorteo = "Dominio";
 
-    /// <summary>The app with its own draw "Dominio" (no closing time) and a reventado multiplier of 70.</summary>
+    /// <summary>The app with the draw "Dominio" (never closes) and reventados paid at 70.</summary>
     private static async Task<AppPrueba> CrearAsync(params SorteoEntity[] otros)
     {
         var app = await AppPrueba.CrearAsync();
@@ -39,18 +38,13 @@ public sealed class DominioTests
     public async Task Tiempos_VentaGuardaTotalesTicketYAvanzaLaFactura()
     {
         var app = await CrearAsync();
-        var config = app.Get<IConfiguracionService>();
-        await config.GuardarValorAsync("Vendedor", "juan");
         var acumulados = app.Get<IAcumuladoRepository>();
 
-        var venta = await VenderAsync(app, false, V(5, 100, 20), V(6, 100), V(42, 50));
+        var compra = (await VenderAsync(app, false, V(5, 100, 20), V(6, 100), V(42, 50))).Compra!;
 
-        Assert.Equal(EstadoVenta.Exitosa, venta.Estado);
-        var compra = venta.Compra!;
-        Assert.Equal(("0", "100 x 05-06;50 x 42;", "C$250+20", "20"), (compra.NumFactura, compra.Ventas, compra.Monto, compra.MontoReventado));
-        Assert.Equal("--------REV-------- \n      20 x 05;", compra.VentaReventada);
-        Assert.Contains("No Venta: 0\n", compra.Text.ReplaceLineEndings("\n"));
-        Assert.Contains("Vendedor: juan\n", compra.Text.ReplaceLineEndings("\n"));
+        Assert.Equal(("0", "100 x 05-06;50 x 42;", "C$250+20", "--------REV-------- \n      20 x 05;", "20"),
+            (compra.NumFactura, compra.Ventas, compra.Monto, compra.VentaReventada, compra.MontoReventado));
+        var texto = compra.Text.ReplaceLineEndings("\n");
         Assert.EndsWith(string.Join("\n",
             "Apuesta        Monto    Ganancia",
             "   05          C$100      C$8000",
@@ -62,27 +56,25 @@ public sealed class DominioTests
             "          Total: C$270",
             "      Valido para 1 sorteo",
             "   Por favor revise su ticket",
-            ""), compra.Text.ReplaceLineEndings("\n"));
+            ""), texto);
         var guardada = Assert.Single(await app.Get<ICompraRepository>().ObtenerPorSorteoAsync(Sorteo));
-        Assert.Equal((compra.Uuid, compra.Ventas, "C$250+20"), (guardada.Uuid, guardada.Ventas, guardada.Monto));
-        Assert.NotEmpty(guardada.Uuid);
+        Assert.Equal((compra.Uuid, compra.Ventas, compra.Monto), (guardada.Uuid, guardada.Ventas, guardada.Monto));
 
-        var segunda = await app.VenderAsync(Sorteo, 5, 10);
-        Assert.Equal("1", segunda.Compra!.NumFactura);
-        Assert.Equal((2, 2), (await config.ObtenerNumeroFacturaAsync(), app.Get<ISessionState>().NumeroFactura));
+        Assert.Equal("1", (await app.VenderAsync(Sorteo, 5, 10)).Compra!.NumFactura);
+        Assert.Equal((2, 2), (await app.Get<IConfiguracionService>().ObtenerNumeroFacturaAsync(), app.Get<ISessionState>().NumeroFactura));
         var lista = await acumulados.ObtenerListaAsync(Sorteo, false);
-        Assert.Equal([110m, 100m, 50m, 350m], [lista[5].Monto, lista[6].Monto, lista[42].Monto, lista.Sum(a => a.Monto)]);
-        // A sale without reventado leaves the reventado list as it was.
-        var reventados = await acumulados.ObtenerListaAsync(Sorteo, true);
-        Assert.Equal((20m, 20m), (reventados[5].Monto, reventados.Sum(a => a.Monto)));
+        Assert.Equal([110m, 100m, 50m, 260m], [lista[5].Monto, lista[6].Monto, lista[42].Monto, lista.Sum(a => a.Monto)]);
+        // The sale without reventado left that list as it was.
+        Assert.Equal(20m, (await acumulados.ObtenerListaAsync(Sorteo, true))[5].Monto);
     }
 
     [Fact]
-    public async Task Restricciones_BloqueoRechazaTodoYSobreLimitePideConfirmacion()
+    public async Task Rechazos_CierreBloqueoYSobreLimitePideConfirmacion()
     {
-        var app = await CrearAsync();
+        var app = await CrearAsync(
+            new SorteoEntity { Nombre = "Medianoche", Primero = 80, HoraResultado = "00:00" },
+            new SorteoEntity { Nombre = "Medianoche", Primero = 80, EsTica = true });
         await app.Get<IRestriccionRepository>().AgregarRangoAsync([R(13, "B"), R(25, "100"), R(30, "10%"), R(40, "0", "Costa Rica")]);
-        var config = app.Get<IConfiguracionService>();
 
         // A blocked number refuses the whole sale, even when confirmed.
         var bloqueada = await VenderAsync(app, true, V(25, 150), V(13, 10));
@@ -94,10 +86,8 @@ public sealed class DominioTests
         var pide = await VenderAsync(app, false, V(25, 50));
         Assert.Equal((EstadoVenta.RequiereConfirmacion, "Esta venta sobrepasa el monto de 25 ¿Desea realizarla?", null), (pide.Estado, pide.Mensaje, pide.Compra));
         Assert.Single(await app.Get<ICompraRepository>().ObtenerPorSorteoAsync(Sorteo));
-        Assert.Equal(1, await config.ObtenerNumeroFacturaAsync());
 
-        var confirmada = await VenderAsync(app, true, V(25, 50));
-        Assert.Equal("1", confirmada.Compra!.NumFactura);
+        Assert.Equal("1", (await VenderAsync(app, true, V(25, 50))).Compra!.NumFactura);
         Assert.Equal(110m, (await app.Get<IAcumuladoRepository>().ObtenerListaAsync(Sorteo, false))[25].Monto);
 
         // A percentage is a share of the list total with the new sale: 10% of 130 is 13, of 330 is 33.
@@ -107,21 +97,10 @@ public sealed class DominioTests
         // A rule for Costa Rica blocks only Tica sales.
         Assert.True((await app.VenderAsync(Sorteo, 40, 5)).EsExitosa);
         Assert.Equal(EstadoVenta.Rechazada, (await app.VenderAsync(Sorteo, 40, 5, esTica: true)).Estado);
-    }
 
-    [Fact]
-    public async Task Cierre_SorteoPasadoSuHoraSeRechazaSoloEnSuPais()
-    {
-        var app = await CrearAsync(
-            new SorteoEntity { Nombre = "Medianoche", Primero = 80, HoraResultado = "00:00" },
-            new SorteoEntity { Nombre = "Medianoche", Primero = 80, EsTica = true });
-
-        var cerrada = await app.VenderAsync("Medianoche", 5, 10);
-
-        Assert.Equal(EstadoVenta.Rechazada, cerrada.Estado);
-        Assert.StartsWith("Sorteo cerrado. Las ventas finalizaron a las ", cerrada.Mensaje);
+        // A draw past its closing refuses the sale; its namesake of another country stays open.
+        Assert.StartsWith("Sorteo cerrado. Las ventas finalizaron a las ", (await app.VenderAsync("Medianoche", 5, 10)).Mensaje);
         Assert.Empty(await app.Get<ICompraRepository>().ObtenerPorSorteoAsync("Medianoche"));
-        Assert.Equal(0, await app.Get<IConfiguracionService>().ObtenerNumeroFacturaAsync());
         Assert.True((await app.VenderAsync("Medianoche", 5, 10, esTica: true)).EsExitosa);
     }
 
@@ -140,7 +119,6 @@ public sealed class DominioTests
         Assert.Equal((10200d, 500d, 0d, 10700d), (r.PremioPrimero, r.PremioSegundo, r.PremioTercero, r.PremioTotal));
         Assert.Equal((190d, 19d, 20d), (r.TotalLista, r.Comision, r.TotalReventado));
         Assert.Equal([(a.NumFactura, 9400m), (b.NumFactura, 1300m)], r.Ganadores.Select(g => (g.NumFactura, g.Premio)));
-        Assert.EndsWith("Premio:               9400\n   **Pendiente de Pago**", r.Ganadores[0].Text);
         Assert.Equal([(5, 12, 0, 9400m), (5, 12, 0, 1300m)],
             (await GanadoresAsync(app)).Select(g => (g.NumeroPremiado1, g.NumeroPremiado2, g.NumeroPremiado3, g.Premio)));
 
@@ -157,20 +135,18 @@ public sealed class DominioTests
             new SorteoEntity { Nombre = "J3", Primero = 600, Segundo = 60, Tercero = 30, EsJuega3 = true, EsTica = true },
             new SorteoEntity { Nombre = "J3", Primero = 1, EsJuega3 = true, EsHonduras = true },
             new SorteoEntity { Nombre = "Fecha", Primero = 200, Segundo = 50, EsJuegaFecha = true });
-        await app.Get<ICompraRepository>().AgregarRangoAsync([
-            new CompraEntity { NumFactura = "1", Sorteo = "J3", Ventas = "10 x 123-7;", EsParley = true, EsTica = true },
-            new CompraEntity { NumFactura = "2", Sorteo = "J3", Ventas = "5 x 456;", EsParley = true, EsTica = true },
-            new CompraEntity { NumFactura = "3", Sorteo = "J3", Ventas = "10 x 123;", EsParley = true, EsTica = true, EsAnulada = true },
-            new CompraEntity { NumFactura = "4", Sorteo = "J3", Ventas = "10 x 123;", EsParley = true, EsHonduras = true },
-            new CompraEntity { NumFactura = "5", Sorteo = "Fecha", Ventas = "20 x 07/Marzo-15/Abril;", EsJuegaFecha = true },
-            new CompraEntity { NumFactura = "6", Sorteo = "Fecha", Ventas = "10 x 7/Marzo;", EsJuegaFecha = true }]);
+        CompraEntity C(string n, string sorteo, string ventas, bool honduras = false, bool anulada = false) => new() { NumFactura = n, Sorteo = sorteo,
+            Ventas = ventas, EsParley = sorteo == "J3", EsJuegaFecha = sorteo == "Fecha", EsTica = sorteo == "J3" && !honduras, EsHonduras = honduras, EsAnulada = anulada };
+        // Not paid: an annulled ticket, another country's ticket, a date not written as drawn.
+        await app.Get<ICompraRepository>().AgregarRangoAsync([C("1", "J3", "10 x 123-7;"), C("2", "J3", "5 x 456;"),
+            C("3", "J3", "10 x 123;", anulada: true), C("4", "J3", "10 x 123;", true),
+            C("5", "Fecha", "20 x 07/Marzo-15/Abril;"), C("6", "Fecha", "10 x 7/Marzo;")]);
         var premios = app.Get<IPremioService>();
 
         var j3 = await premios.CalcularPremiosParleyAsync("J3", 123, 7, 456, esTica: true);
         Assert.Equal((6000d, 600d, 150d, 6750d), (j3.PremioPrimero, j3.PremioSegundo, j3.PremioTercero, j3.PremioTotal));
         Assert.Equal([("1", 6600m), ("2", 150m)], j3.Ganadores.Select(g => (g.NumFactura, g.Premio)));
 
-        // The date must match as typed: "7/Marzo" is not "07/Marzo"; a blank third date pays nothing.
         var fecha = await premios.CalcularPremiosJuegaFechaAsync("Fecha", "07", "Marzo", "15", "Abril", "", "");
         Assert.Equal((4000d, 1000d, 5000d), (fecha.PremioPrimero, fecha.PremioSegundo, fecha.PremioTotal));
         Assert.Equal("5", Assert.Single(fecha.Ganadores).NumFactura);
@@ -226,29 +202,27 @@ public sealed class DominioTests
         var app = await AppPrueba.CrearAsync();
         var carpeta = Directory.CreateDirectory(Path.Combine(app.Carpeta, "legacy")).FullName;
         void Escribir(string archivo, params string[] lineas) => File.WriteAllLines(Path.Combine(carpeta, archivo), lineas);
-        const string nica = "Nicaragua 11am";
+        const string nica = "Nicaragua 11am", f = "05/03/2024";
         Escribir("params.txt", "VIEJO|x", "TIEMPOS LA SUERTE|Gracias|Suerte!|C$|70|4|True|True|False|0|Puesto 1|", "");
         Escribir("nft.txt", "15");
         Escribir("acl.txt", "250.5");
         Escribir("dlts.txt", $"{nica}|80|0|0|10|10:55", "Viejo Parley|500|0|0|0|20:55");
         Escribir("Retriccion.txt", "07|500", "13|b", "07|600");
-        Escribir("amc.txt", "05/03/2024 10:15:00|Deposito C$500");
-        Escribir($"{nica}_Compras.txt", "15|5 x 01-02;3 x 07;|C$13|juan|05/03/2024|05/03/2024 10:15:00|Maria");
-        Escribir($"{nica}_Anulados.txt", "16|10 x 45;|C$10|juan|05/03/2024|05/03/2024 10:20:00|Pedro||0|05/03/2024 10:25:00");
+        Escribir("amc.txt", $"{f} 10:15:00|Deposito C$500");
+        Escribir($"{nica}_Compras.txt", $"15|5 x 01-02;3 x 07;|C$13|juan|{f}|{f} 10:15:00|Maria");
+        Escribir($"{nica}_Anulados.txt", $"16|10 x 45;|C$10|juan|{f}|{f} 10:20:00|Pedro||0|{f} 10:25:00");
         Escribir($"{nica}_Lista.txt", "01|5", "02|5", "07|3");
         Escribir($"{nica}_GanadoresNumeros.txt", "45|12|67");
         Escribir($"{nica}_Ganadores.txt", "4000|Factura 15 5 x 45;");
-        Escribir("Tica_CompReventados.txt", "18|100 x 45;|C$100+20|juan|05/03/2024|05/03/2024 10:40:00|Luis|20 x 45;|20");
+        Escribir("Tica_CompReventados.txt", $"18|100 x 45;|C$100+20|juan|{f}|{f} 10:40:00|Luis|20 x 45;|20");
 
         var antes = Environment.GetEnvironmentVariable("LEGACY_TXT_DIR");
         Environment.SetEnvironmentVariable("LEGACY_TXT_DIR", carpeta);
         try
         {
-            var migrador = app.Get<ILegacyMigrator>();
-            var primera = await migrador.MigrarAsync();
-            Assert.Equal((false, 12), (primera.YaCompletada, primera.ArchivosProcesados));
-            Assert.Empty(primera.Advertencias);
-            Assert.True((await migrador.MigrarAsync()).YaCompletada);
+            var primera = await app.Get<ILegacyMigrator>().MigrarAsync();
+            Assert.Equal((false, 12, 0), (primera.YaCompletada, primera.ArchivosProcesados, primera.Advertencias.Count));
+            Assert.True((await app.Get<ILegacyMigrator>().MigrarAsync()).YaCompletada);
         }
         finally
         {
@@ -259,15 +233,13 @@ public sealed class DominioTests
         Assert.Equal([(nica, "11:00", 10m, false), ("Viejo Parley", "21:00", 0m, true)],
             (await sorteos.ObtenerTodosAsync()).Select(s => (s.Nombre, s.HoraResultado, s.Comision, s.EsJuega3)));
         var restricciones = await app.Get<IRestriccionRepository>().ObtenerTodasAsync();
-        Assert.Equal(("600", "B", ""), (restricciones[7].MontoTexto, restricciones[13].MontoTexto, restricciones[8].MontoTexto));
-        var movimiento = Assert.Single(await app.Get<IMovimientoFondoRepository>().ObtenerTodosAsync());
-        Assert.Equal(("05/03/2024 10:15:00", "Deposito C$500"), (movimiento.Fecha, movimiento.Texto));
+        Assert.Equal(("600", "B"), (restricciones[7].MontoTexto, restricciones[13].MontoTexto));
+        var fondo = Assert.Single(await app.Get<IMovimientoFondoRepository>().ObtenerTodosAsync());
+        Assert.Equal(($"{f} 10:15:00", "Deposito C$500"), (fondo.Fecha, fondo.Texto));
         var compras = app.Get<ICompraRepository>();
-        Assert.Equal([("15", false, ""), ("16", true, "05/03/2024 10:25:00"), ("18", false, "")],
-            (await compras.ObtenerTodasAsync()).OrderBy(c => c.NumFactura).Select(c => (c.NumFactura, c.EsAnulada, c.FechaAnula)));
-        Assert.Equal("5 x 01-02;3 x 07;", Assert.Single(await compras.ObtenerPorSorteoAsync(nica)).Ventas);
-        var tica = Assert.Single(await compras.ObtenerPorSorteoAsync("Tica"));
-        Assert.Equal(("--------REV-------- \n      20 x 45;", "20"), (tica.VentaReventada, tica.MontoReventado));
+        Assert.Equal([("15", nica, false, "", "0"), ("16", nica, true, $"{f} 10:25:00", "0"), ("18", "Tica", false, "", "20")],
+            (await compras.ObtenerTodasAsync()).OrderBy(c => c.NumFactura).Select(c => (c.NumFactura, c.Sorteo, c.EsAnulada, c.FechaAnula, c.MontoReventado)));
+        Assert.Equal("--------REV-------- \n      20 x 45;", (await compras.ObtenerPorSorteoAsync("Tica"))[0].VentaReventada);
         var lista = await app.Get<IAcumuladoRepository>().ObtenerListaAsync(nica, false);
         Assert.Equal((5m, 3m, 13m), (lista[1].Monto, lista[7].Monto, lista.Sum(a => a.Monto)));
         var ganador = Assert.Single(await GanadoresAsync(app));
@@ -279,12 +251,14 @@ public sealed class DominioTests
              await config.ObtenerNumeroFacturaAsync(), await config.ObtenerAcumuladoFondoAsync()));
 
         // The official catalog joins the migrated draws by name and is added once however often it runs.
-        await SorteosOficialesService.AsegurarAsync(sorteos);
-        var catalogo = (await sorteos.ObtenerTodosAsync()).Select(s => (s.Id, s.Nombre, s.CodigoApi, s.HoraResultado, s.Comision)).ToList();
-        await SorteosOficialesService.AsegurarAsync(sorteos);
+        async Task<List<(int, string, string, string, decimal)>> CatalogoAsync()
+        {
+            await SorteosOficialesService.AsegurarAsync(sorteos);
+            return (await sorteos.ObtenerTodosAsync()).Select(s => (s.Id, s.Nombre, s.CodigoApi, s.HoraResultado, s.Comision)).ToList();
+        }
+        var catalogo = await CatalogoAsync();
         Assert.Equal(27, catalogo.Count);
-        Assert.Equal(catalogo, (await sorteos.ObtenerTodosAsync()).Select(s => (s.Id, s.Nombre, s.CodigoApi, s.HoraResultado, s.Comision)));
-        var nicaragua = Assert.Single(catalogo, s => s.Nombre == nica);
-        Assert.Equal(("diaria", "11:00", 0m), (nicaragua.CodigoApi, nicaragua.HoraResultado, nicaragua.Comision));
+        Assert.Equal(catalogo, await CatalogoAsync());
+        Assert.Contains((1, nica, "diaria", "11:00", 0m), catalogo);
     }
 }

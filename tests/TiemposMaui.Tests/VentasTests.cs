@@ -1,10 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
-using Android.Runtime;
 using TiemposMaui.Data.Entities;
 using TiemposMaui.Data.Repositories;
 using TiemposMaui.Domain;
-using TiemposMaui.Host;
 using TiemposMaui.Services;
 using TiemposMaui.Services.Dominio;
 using TiemposMaui.ViewModels;
