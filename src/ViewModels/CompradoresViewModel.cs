@@ -118,7 +118,7 @@ public sealed partial class CompradoresViewModel : ViewModelBase
         var guardia = await _onlineGuard.EnsureAuthenticatedOnlineAsync().ConfigureAwait(true);
         if (!guardia.IsServerReady || !string.IsNullOrEmpty(guardia.ErrorMessage))
         {
-            Mensaje = string.IsNullOrEmpty(guardia.ErrorMessage) ? "Sin conexión: no se puede anular." : guardia.ErrorMessage;
+            Mensaje = guardia.ErrorMessage;
             return;
         }
 

@@ -1,13 +1,8 @@
-using System.Net;
-using System.Net.Http.Json;
-using System.Net.Sockets;
 using Android.Runtime;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Storage;
 using TiemposMaui.Data.Entities;
 using TiemposMaui.Data.Repositories;
 using TiemposMaui.Domain;
-using TiemposMaui.Host;
 using TiemposMaui.Migration;
 using TiemposMaui.Services;
 using TiemposMaui.Services.Dominio;
@@ -15,27 +10,23 @@ using TiemposMaui.ViewModels;
 
 namespace TiemposMaui.Tests;
 
-// The Essentials stand-ins and the Android settings are process-wide: these tests run alone.
-[CollectionDefinition(nameof(AdminTests), DisableParallelization = true)]
-public sealed class AdminColeccion;
-
-[Collection(nameof(AdminTests))]
 public sealed class AdminTests
 {
     [Fact]
     public async Task ResumenDiario_CuentaVentasAnuladasYPremiosPorPais()
     {
-        var app = AppAdmin.Crear();
-        await app.AgregarSorteoAsync(new SorteoEntity { Nombre = "Prueba NI", CodigoApi = "diaria", Primero = 80 });
-        await app.AgregarSorteoAsync(new SorteoEntity { Nombre = "Prueba CR", CodigoApi = "juegatica", Primero = 80, EsTica = true });
-        await app.VenderAsync("Prueba NI", 5, 100);
-        await app.VenderAsync("Prueba NI", 7, 50);
-        await app.VenderAsync("Prueba CR", 12, 200, esTica: true);
+        var app = await AppPrueba.CrearAsync();
+        // Draws without a result time never close, so these sales go through at any hour.
+        await app.Get<ISorteoRepository>().AgregarAsync(new SorteoEntity { Nombre = "Prueba NI", CodigoApi = "diaria", Primero = 80 });
+        await app.Get<ISorteoRepository>().AgregarAsync(new SorteoEntity { Nombre = "Prueba CR", CodigoApi = "juegatica", Primero = 80, EsTica = true });
+        await VenderSinConfirmarAsync(app, "Prueba NI", 5, 100);
+        await VenderSinConfirmarAsync(app, "Prueba NI", 7, 50);
+        await VenderSinConfirmarAsync(app, "Prueba CR", 12, 200, esTica: true);
         var compras = app.Get<ICompraRepository>();
         var tica = (await compras.ObtenerTodasAsync()).Single(c => c.EsTica);
         tica.EsAnulada = true;
         await compras.ActualizarAsync(tica);
-        await app.PublicarResultadoAsync("nicaragua", "diaria", "11:00", "05");
+        await app.PublicarResultadoAsync("nicaragua", "diaria", new { hora = "11:00", resultado = "05" });
 
         var vm = app.Get<ResumenDiarioViewModel>();
         await vm.CargarCommand.ExecuteAsync(null);
@@ -54,14 +45,13 @@ public sealed class AdminTests
     [Fact]
     public async Task ResumenPorSorteo_FiltraPorGrupoYHorarioLocalYEnLinea()
     {
-        var app = AppAdmin.Crear();
+        var app = await AppPrueba.CrearAsync();
         await SorteosOficialesService.AsegurarAsync(app.Get<ISorteoRepository>());
-        await app.VenderConfirmadaAsync("Nicaragua 11am", 5, 100);
-        await app.VenderConfirmadaAsync("Honduras 11am", 6, 40, esHonduras: true);
-        await app.VenderConfirmadaAsync("Nicaragua 3pm", 7, 30);
-        await app.VenderConfirmadaAsync("Tica 1pm", 8, 20, esTica: true);
-        var auth = ActivatorUtilities.CreateInstance<AuthService>(app.Services, new IntegridadValida());
-        Assert.True((await auth.LoginAsync("vendedor1", "vende1234")).ok);
+        await VenderConfirmadaAsync(app, "Nicaragua 11am", 5, 100);
+        await VenderConfirmadaAsync(app, "Honduras 11am", 6, 40, esHonduras: true);
+        await VenderConfirmadaAsync(app, "Nicaragua 3pm", 7, 30);
+        await VenderConfirmadaAsync(app, "Tica 1pm", 8, 20, esTica: true);
+        var auth = await app.IniciarSesionAsync();
         await ActivatorUtilities.CreateInstance<SyncService>(app.Services, auth).SincronizarAsync();
         var vm = ActivatorUtilities.CreateInstance<ResumenPorSorteoViewModel>(app.Services,
             ActivatorUtilities.CreateInstance<ResumenOnlineService>(app.Services, auth));
@@ -86,7 +76,7 @@ public sealed class AdminTests
     [Fact]
     public async Task Restricciones_GuardadasSeAplicanALaVenta()
     {
-        var app = AppAdmin.Crear();
+        var app = await AppPrueba.CrearAsync();
         var vm = app.Get<RestriccionesViewModel>();
         await vm.CargarCommand.ExecuteAsync(null);
         Assert.Equal(100, vm.Restricciones.Count);
@@ -98,16 +88,16 @@ public sealed class AdminTests
         await otra.CargarCommand.ExecuteAsync(null);
         Assert.Equal(("B", "100", ""), (otra.Restricciones[7].MontoTexto, otra.Restricciones[8].MontoTexto, otra.Restricciones[9].MontoTexto));
 
-        await app.AgregarSorteoAsync(new SorteoEntity { Nombre = "Prueba", Primero = 80 });
-        Assert.Equal(EstadoVenta.Rechazada, (await app.VenderAsync("Prueba", 7, 10)).Estado);
-        Assert.Equal(EstadoVenta.RequiereConfirmacion, (await app.VenderAsync("Prueba", 8, 150)).Estado);
-        Assert.Equal(EstadoVenta.Exitosa, (await app.VenderAsync("Prueba", 8, 100)).Estado);
+        await app.Get<ISorteoRepository>().AgregarAsync(new SorteoEntity { Nombre = "Prueba", Primero = 80 });
+        Assert.Equal(EstadoVenta.Rechazada, (await VenderSinConfirmarAsync(app, "Prueba", 7, 10)).Estado);
+        Assert.Equal(EstadoVenta.RequiereConfirmacion, (await VenderSinConfirmarAsync(app, "Prueba", 8, 150)).Estado);
+        Assert.Equal(EstadoVenta.Exitosa, (await VenderSinConfirmarAsync(app, "Prueba", 8, 100)).Estado);
     }
 
     [Fact]
     public async Task FondoCuentas_MovimientosCambianElAcumulado()
     {
-        var app = AppAdmin.Crear();
+        var app = await AppPrueba.CrearAsync();
         var vm = app.Get<FondoCuentasViewModel>();
         await vm.CargarCommand.ExecuteAsync(null);
         vm.Monto = "500";
@@ -125,7 +115,7 @@ public sealed class AdminTests
     [Fact]
     public async Task Parametros_GuardadosLosUsaElTicket()
     {
-        var app = AppAdmin.Crear();
+        var app = await AppPrueba.CrearAsync();
         var vm = app.Get<ParametrosViewModel>();
         await vm.CargarCommand.ExecuteAsync(null);
         Assert.Equal(("C$", "4", true), (vm.SignoMoneda, vm.NumerosPorFila, vm.Juega3Habilitado));
@@ -148,7 +138,7 @@ public sealed class AdminTests
     [Fact]
     public async Task Parametros_EligeLaImpresoraEntreLasEmparejadas()
     {
-        var app = AppAdmin.Crear();
+        var app = await AppPrueba.CrearAsync();
         AndroidEntorno.Impresoras = [("PT-210", "AA:BB:CC:DD:EE:01"), ("MTP-II", "AA:BB:CC:DD:EE:02")];
         var vm = app.Get<ParametrosViewModel>();
         await vm.CargarCommand.ExecuteAsync(null);
@@ -167,7 +157,7 @@ public sealed class AdminTests
     [Fact]
     public async Task Bitacora_MuestraLasEntradasDeLaMigracion()
     {
-        var app = AppAdmin.Crear();
+        var app = await AppPrueba.CrearAsync();
         File.WriteAllText(Path.Combine(FileSystem.AppDataDirectory, "Nica_Compras.txt"), "linea rota\n");
         await app.Get<ILegacyMigrator>().MigrarAsync();
 
@@ -180,7 +170,7 @@ public sealed class AdminTests
     [Fact]
     public async Task Administracion_RechazaValoresInvalidosSinGuardar()
     {
-        var app = AppAdmin.Crear();
+        var app = await AppPrueba.CrearAsync();
         var restricciones = app.Get<RestriccionesViewModel>();
         await restricciones.CargarCommand.ExecuteAsync(null);
         restricciones.Restricciones[3].MontoTexto = "100";
@@ -203,71 +193,16 @@ public sealed class AdminTests
         Assert.Equal("", await app.Get<IConfiguracionService>().ObtenerTiemposAsync());
     }
 
-    private sealed class IntegridadValida : IAppIntegrityService
+    /// <summary>A sale the seller has not confirmed yet (limits ask first).</summary>
+    private static Task<ResultadoVenta> VenderSinConfirmarAsync(AppPrueba app, string sorteo, int numero, decimal monto, bool esTica = false) =>
+        app.Get<IVentaService>().RegistrarVentaAsync(sorteo, [new Venta { Numero = numero, Monto = monto }], "Ana", false, false, esTica);
+
+    /// <summary>The confirmed-sale path (prepared, then saved), which skips the draw's closing time.</summary>
+    private static async Task VenderConfirmadaAsync(AppPrueba app, string sorteo, int numero, decimal monto, bool esTica = false, bool esHonduras = false)
     {
-        public Task<IntegrityResult> ValidateAsync() => Task.FromResult(IntegrityResult.Valid);
-        public string GetSigningCertificateSha256() => string.Empty;
-        public bool IsDebugBuild() => false;
-        public bool IsPackageNameValid() => true;
-    }
-
-    /// <summary>The app from its container over a fresh data folder, with the backend stand-in on loopback.</summary>
-    private sealed class AppAdmin
-    {
-        private static readonly Lazy<string> Backend = new(IniciarBackend);
-
-        public required IServiceProvider Services { get; init; }
-
-        public static AppAdmin Crear()
-        {
-            var carpeta = Path.Combine(Path.GetTempPath(), "admin-" + Guid.NewGuid().ToString("N"));
-            EntornoHeadless.Instalar(carpeta);
-            AndroidEntorno.CarpetaDatos = carpeta;
-            var api = ApiConfiguration.Default;
-            api.SalesApiBaseUrl = api.WebBaseUrl = api.ResultadosApiBaseUrl = Backend.Value;
-            return new AppAdmin { Services = MauiProgram.CreateMauiApp().Services };
-        }
-
-        public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
-
-        public Task AgregarSorteoAsync(SorteoEntity sorteo) => Get<ISorteoRepository>().AgregarAsync(sorteo);
-
-        public Task<ResultadoVenta> VenderAsync(string sorteo, int numero, decimal monto, bool esTica = false) =>
-            Get<IVentaService>().RegistrarVentaAsync(sorteo, [new Venta { Numero = numero, Monto = monto }], "cliente", false, false, esTica);
-
-        /// <summary>The confirmed-sale path, which skips the draw's closing time.</summary>
-        public async Task VenderConfirmadaAsync(string sorteo, int numero, decimal monto, bool esTica = false, bool esHonduras = false)
-        {
-            var ventas = Get<IVentaService>();
-            var compra = await ventas.PrepararCompraAsync(sorteo, [new Venta { Numero = numero, Monto = monto }], "cliente", false, esTica, esHonduras);
-            compra.Uuid = Guid.NewGuid().ToString("D");
-            await ventas.GuardarCompraConfirmadaAsync(compra, false, esTica, esHonduras);
-        }
-
-        public async Task PublicarResultadoAsync(string pais, string juego, string hora, string resultado)
-        {
-            using var http = new HttpClient();
-            var r = await http.PostAsJsonAsync($"{Backend.Value}/api/v2/results/public/{pais}/resultados/{juego}",
-                new { fecha = DateTime.Today.ToString("yyyy-MM-dd"), hora, numero_sorteo = "1", resultado });
-            r.EnsureSuccessStatusCode();
-        }
-
-        private static string IniciarBackend()
-        {
-            var escucha = new TcpListener(IPAddress.Loopback, 0);
-            escucha.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)escucha.LocalEndpoint).Port}";
-            escucha.Stop();
-            var datos = Path.Combine(Path.GetTempPath(), "admin-backend-" + Guid.NewGuid().ToString("N"));
-            var entrada = System.Reflection.Assembly.Load("Backend").EntryPoint!;
-            new Thread(() => entrada.Invoke(null, [new[] { "--urls", url, "--data", datos }])) { IsBackground = true }.Start();
-            using var http = new HttpClient();
-            for (var i = 0; i < 100; i++)
-            {
-                try { if (http.GetAsync($"{url}/api/v2/health/live").Result.IsSuccessStatusCode) return url; }
-                catch (AggregateException) { Thread.Sleep(100); }
-            }
-            throw new InvalidOperationException("El backend no arrancó.");
-        }
+        var ventas = app.Get<IVentaService>();
+        var compra = await ventas.PrepararCompraAsync(sorteo, [new Venta { Numero = numero, Monto = monto }], "Ana", false, esTica, esHonduras);
+        compra.Uuid = Guid.NewGuid().ToString("D");
+        await ventas.GuardarCompraConfirmadaAsync(compra, false, esTica, esHonduras);
     }
 }

@@ -107,16 +107,17 @@ public sealed class AppPrueba
         Get<IVentaService>().RegistrarVentaAsync(sorteo, [new Venta { Numero = numero, Monto = monto, Reventado = reventado }],
             "Ana", reventado > 0, true, esTica, esHonduras, esSalvador);
 
-    /// <summary>A new backend stand-in on a free loopback port, in this process; returns its base URL.</summary>
-    public static string IniciarBackend()
+    /// <summary>
+    /// A new backend stand-in on a free loopback port, in this process, over <paramref name="datos"/> (a new folder when
+    /// null) and with extra settings (e.g. "--access-seconds", "2"); returns its base URL.
+    /// </summary>
+    public static string IniciarBackend(string? datos = null, params string[] ajustes)
     {
-        var escucha = new TcpListener(IPAddress.Loopback, 0);
-        escucha.Start();
-        var url = $"http://127.0.0.1:{((IPEndPoint)escucha.LocalEndpoint).Port}";
-        escucha.Stop();
-        var datos = Path.Combine(Path.GetTempPath(), "bettix-backend-" + Guid.NewGuid().ToString("N"));
+        var url = UrlLibre();
+        datos ??= Path.Combine(Path.GetTempPath(), "bettix-backend-" + Guid.NewGuid().ToString("N"));
+        string[] argumentos = ["--urls", url, "--data", datos, .. ajustes];
         var entrada = System.Reflection.Assembly.Load("Backend").EntryPoint!;
-        new Thread(() => entrada.Invoke(null, [new[] { "--urls", url, "--data", datos }])) { IsBackground = true }.Start();
+        new Thread(() => entrada.Invoke(null, [argumentos])) { IsBackground = true }.Start();
         using var http = new HttpClient();
         for (var i = 0; i < 100; i++)
         {
@@ -124,6 +125,16 @@ public sealed class AppPrueba
             catch (AggregateException) { Thread.Sleep(100); }
         }
         throw new InvalidOperationException("El backend no arrancó.");
+    }
+
+    /// <summary>A loopback URL on a port nothing listens on.</summary>
+    public static string UrlLibre()
+    {
+        var escucha = new TcpListener(IPAddress.Loopback, 0);
+        escucha.Start();
+        var puerto = ((IPEndPoint)escucha.LocalEndpoint).Port;
+        escucha.Stop();
+        return $"http://127.0.0.1:{puerto}";
     }
 }
 

@@ -72,7 +72,7 @@ public sealed class EnLineaTests
     [Fact]
     public async Task Sesion_AccesoVencidoEnElServidorSeRenuevaConElRefresco()
     {
-        var app = await AppPrueba.CrearAsync(Backend(CarpetaNueva(), "--access-seconds", "2"));
+        var app = await AppPrueba.CrearAsync(AppPrueba.IniciarBackend(null, "--access-seconds", "2"));
         var auth = await app.IniciarSesionAsync();
         var sesion = app.Get<ISessionState>();
         var (acceso, refresco) = (sesion.AccessToken, sesion.RefreshToken);
@@ -110,7 +110,7 @@ public sealed class EnLineaTests
         var listo = await (await app.GuardiaAsync()).EnsureAuthenticatedOnlineAsync();
         Assert.Equal((true, true, ""), (listo.IsOnline, listo.IsServerReady, listo.ErrorMessage));
 
-        var caido = await (await app.GuardiaAsync(new ApiConfiguration { WebBaseUrl = UrlLibre() })).EnsureAuthenticatedOnlineAsync();
+        var caido = await (await app.GuardiaAsync(new ApiConfiguration { WebBaseUrl = AppPrueba.UrlLibre() })).EnsureAuthenticatedOnlineAsync();
         Assert.Equal((true, false, "No se pudo establecer conexion con el servidor. Verifique su conexion."),
             (caido.IsOnline, caido.IsServerReady, caido.ErrorMessage));
     }
@@ -174,7 +174,7 @@ public sealed class EnLineaTests
     public async Task Actualizacion_EncuentraDescargaYEntregaAlInstalador()
     {
         var datos = CarpetaNueva();
-        var app = await AppPrueba.CrearAsync(Backend(datos));
+        var app = await AppPrueba.CrearAsync(AppPrueba.IniciarBackend(datos));
         byte[] paquete = [0x50, 0x4B, 3, 4, 42];
         File.WriteAllBytes(Path.Combine(datos, "bettix.apk"), paquete);
         void Publicar(string version) => File.WriteAllText(Path.Combine(datos, "app-version.json"),
@@ -194,31 +194,6 @@ public sealed class EnLineaTests
 
     private static string CarpetaNueva() =>
         Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bettix-backend-" + Guid.NewGuid().ToString("N"))).FullName;
-
-    private static string UrlLibre()
-    {
-        var escucha = new TcpListener(IPAddress.Loopback, 0);
-        escucha.Start();
-        var puerto = ((IPEndPoint)escucha.LocalEndpoint).Port;
-        escucha.Stop();
-        return $"http://127.0.0.1:{puerto}";
-    }
-
-    /// <summary>As AppPrueba.IniciarBackend, over the given data folder and with extra settings.</summary>
-    private static string Backend(string datos, params string[] ajustes)
-    {
-        var url = UrlLibre();
-        string[] argumentos = ["--urls", url, "--data", datos, .. ajustes];
-        var entrada = System.Reflection.Assembly.Load("Backend").EntryPoint!;
-        new Thread(() => entrada.Invoke(null, [argumentos])) { IsBackground = true }.Start();
-        using var http = new HttpClient();
-        for (var i = 0; i < 100; i++)
-        {
-            try { if (http.GetAsync($"{url}/api/v2/health/live").Result.IsSuccessStatusCode) return url; }
-            catch (AggregateException) { Thread.Sleep(100); }
-        }
-        throw new InvalidOperationException("El backend no arrancó.");
-    }
 
     /// <summary>The app's HTTP client factory, noting the tickets each request sends.</summary>
     private sealed class Red() : DelegatingHandler(new HttpClientHandler()), IHttpClientFactory

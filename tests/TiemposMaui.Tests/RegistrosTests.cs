@@ -1,6 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
-using Android.Runtime;
 using TiemposMaui.Data.Entities;
 using TiemposMaui.Data.Repositories;
 using TiemposMaui.Domain;
@@ -19,9 +16,9 @@ public sealed class RegistrosTests
     [Fact]
     public async Task Listas_CadaPaisConSusVentasYLosReventadosAlAlternar()
     {
-        var app = await AppRegistros.CrearAsync();
-        await app.VenderAsync(5, 100, reventado: 20);
-        await app.VenderAsync(5, 30, esTica: true);
+        var app = await CrearAsync();
+        await VenderAsync(app, 5, 100, reventado: 20);
+        await VenderAsync(app, 5, 30, esTica: true);
 
         var lista = app.Modelo<ListaViewModel>(typeof(ListasPage));
         await lista.CargarCommand.ExecuteAsync(null);
@@ -38,8 +35,8 @@ public sealed class RegistrosTests
     [Fact]
     public async Task ExportarLista_CompartirTextoYSinRenderizadorLaImagenLoDice()
     {
-        var app = await AppRegistros.CrearAsync();
-        await app.VenderAsync(5, 100);
+        var app = await CrearAsync();
+        await VenderAsync(app, 5, 100);
         var vm = app.Modelo<ListaViewModel>(typeof(ExportarListaPage));
         await vm.CargarCommand.ExecuteAsync(null);
 
@@ -57,7 +54,7 @@ public sealed class RegistrosTests
     [Fact]
     public async Task ListasJuega3YJuegaFecha_SumanCadaJugadaDeLosTicketsVigentes()
     {
-        var app = await AppRegistros.CrearAsync();
+        var app = await CrearAsync();
         var compras = app.Get<ICompraRepository>();
         await compras.AgregarAsync(new CompraEntity { Sorteo = "J3", Ventas = "10 x 123;5 x 7;", EsParley = true, EsTica = true });
         await compras.AgregarAsync(new CompraEntity { Sorteo = "J3", Ventas = "20 x 007;", EsParley = true, EsTica = true });
@@ -83,9 +80,9 @@ public sealed class RegistrosTests
     [Fact]
     public async Task Compradores_ListaLosRecibosDelPaisEnviaElTicketYRepiteEnLaVenta()
     {
-        var app = await AppRegistros.CrearAsync();
-        await app.VenderAsync(5, 100, reventado: 20);
-        await app.VenderAsync(8, 30, esTica: true);
+        var app = await CrearAsync();
+        await VenderAsync(app, 5, 100, reventado: 20);
+        await VenderAsync(app, 8, 30, esTica: true);
         var vm = app.Modelo<CompradoresViewModel>(typeof(CompradoresPage));
         await vm.CargarCommand.ExecuteAsync(null);
         var compra = Assert.Single(vm.Compras);
@@ -101,7 +98,7 @@ public sealed class RegistrosTests
         await EntornoHeadless.Hilo.InvocarAsync(() => vm.RepetirFacturaCommand.ExecuteAsync(compra));
         Assert.Equal("//ventas", Shell.Current.CurrentState.Location.ToString());
         var venta = (VentasViewModel)Shell.Current.CurrentPage.BindingContext;
-        await AppRegistros.EsperarAsync(() => venta.Lineas.Count > 0);
+        await EsperarAsync(() => venta.Lineas.Count > 0);
         var linea = Assert.Single(venta.Lineas);
         Assert.Equal((5, 100m, 20m), (linea.Numero, linea.Monto, linea.Reventado));
     }
@@ -109,10 +106,10 @@ public sealed class RegistrosTests
     [Fact]
     public async Task Anular_SacaElTicketDeListasYPremiosYLoPasaAAnulados()
     {
-        var app = await AppRegistros.CrearAsync();
-        await app.VenderAsync(5, 100, reventado: 20);
-        await app.VenderAsync(7, 50);
-        var vm = await app.CompradoresEnLineaAsync();
+        var app = await CrearAsync();
+        await VenderAsync(app, 5, 100, reventado: 20);
+        await VenderAsync(app, 7, 50);
+        var vm = await CompradoresEnLineaAsync(app);
         await vm.CargarCommand.ExecuteAsync(null);
         var compra = vm.Compras[0];
 
@@ -143,8 +140,8 @@ public sealed class RegistrosTests
     [Fact]
     public async Task Anular_SinLaGuardiaEnLineaOSinConfirmarNoAnula()
     {
-        var app = await AppRegistros.CrearAsync();
-        await app.VenderAsync(5, 100);
+        var app = await CrearAsync();
+        await VenderAsync(app, 5, 100);
 
         // The app's own integrity check fails on this machine, so the guard stops the annulment.
         var sinLinea = app.Modelo<CompradoresViewModel>(typeof(CompradoresPage));
@@ -154,112 +151,37 @@ public sealed class RegistrosTests
         Assert.Equal(IntegrityResult.InvalidSignature.ToUserMessage(), sinLinea.Mensaje);
         Assert.Equal(alertas, EntornoHeadless.Alertas.Historial.Count);
 
-        var vm = await app.CompradoresEnLineaAsync();
+        var vm = await CompradoresEnLineaAsync(app);
         await vm.CargarCommand.ExecuteAsync(null);
         await app.ResponderAsync(() => vm.AnularCommand.ExecuteAsync(vm.Compras[0]), false);
         Assert.Single(vm.Compras);
         Assert.Single(await app.Get<ICompraRepository>().ObtenerPorSorteoAsync(Sorteo));
     }
 
-    private sealed class IntegridadValida : IAppIntegrityService
+    /// <summary>The app with the draw Prueba as the current one of Nicaragua and Tica.</summary>
+    private static async Task<AppPrueba> CrearAsync()
     {
-        public Task<IntegrityResult> ValidateAsync() => Task.FromResult(IntegrityResult.Valid);
-        public string GetSigningCertificateSha256() => string.Empty;
-        public bool IsDebugBuild() => false;
-        public bool IsPackageNameValid() => true;
+        var app = await AppPrueba.CrearAsync();
+        await app.Get<ISorteoRepository>().AgregarAsync(new SorteoEntity { Nombre = Sorteo, Primero = 80 });
+        var sesion = app.Get<ISessionState>();
+        sesion.SorteoActual = sesion.SorteoActualTica = new Sorteo { Nombre = Sorteo };
+        return app;
     }
 
-    /// <summary>
-    /// The app from its container over a fresh data folder, its window on the screen stand-in (Shell
-    /// navigates, alerts are answered here), the backend stand-in on loopback and the draw Prueba as
-    /// the current one of Nicaragua and Tica.
-    /// </summary>
-    private sealed class AppRegistros
+    private static Task VenderAsync(AppPrueba app, int numero, decimal monto, decimal reventado = 0, bool esTica = false) =>
+        app.VenderAsync(Sorteo, numero, monto, reventado, esTica).ContinueWith(t => Assert.True(t.Result.EsExitosa, t.Result.Mensaje));
+
+    /// <summary>Compradores with a logged-in seller behind a guard that passes the integrity check.</summary>
+    private static async Task<CompradoresViewModel> CompradoresEnLineaAsync(AppPrueba app)
     {
-        private static readonly Lazy<string> Backend = new(IniciarBackend);
+        var vm = ActivatorUtilities.CreateInstance<CompradoresViewModel>(app.Services, await app.GuardiaAsync());
+        vm.RutaActual = "compradores";
+        return vm;
+    }
 
-        public required IServiceProvider Services { get; init; }
-
-        public static async Task<AppRegistros> CrearAsync()
-        {
-            var carpeta = Path.Combine(Path.GetTempPath(), "registros-" + Guid.NewGuid().ToString("N"));
-            var hilo = EntornoHeadless.Instalar(carpeta);
-            AndroidEntorno.CarpetaDatos = carpeta;
-            var api = ApiConfiguration.Default;
-            api.SalesApiBaseUrl = api.WebBaseUrl = api.ResultadosApiBaseUrl = Backend.Value;
-            var app = new AppRegistros { Services = MauiProgram.CreateMauiApp().Services };
-            await hilo.InvocarAsync(() =>
-            {
-                var aplicacion = app.Get<IApplication>();
-                _ = new Pantalla(aplicacion, app.Services, EntornoHeadless.Alertas);
-                aplicacion.CreateWindow(null);
-            });
-            await app.Get<ISorteoRepository>().AgregarAsync(new SorteoEntity { Nombre = Sorteo, Primero = 80 });
-            var sesion = app.Get<ISessionState>();
-            sesion.SorteoActual = sesion.SorteoActualTica = new Sorteo { Nombre = Sorteo };
-            return app;
-        }
-
-        public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
-
-        /// <summary>The view model of the page the container makes (the page sets its route).</summary>
-        public T Modelo<T>(Type pagina) => (T)((Page)Services.GetRequiredService(pagina)).BindingContext;
-
-        public async Task VenderAsync(int numero, decimal monto, decimal reventado = 0, bool esTica = false)
-        {
-            var resultado = await Get<IVentaService>().RegistrarVentaAsync(Sorteo,
-                [new Venta { Numero = numero, Monto = monto, Reventado = reventado }], "Ana", reventado > 0, true, esTica);
-            Assert.True(resultado.EsExitosa, resultado.Mensaje);
-        }
-
-        /// <summary>Compradores with a logged-in seller behind a guard that passes the integrity check.</summary>
-        public async Task<CompradoresViewModel> CompradoresEnLineaAsync()
-        {
-            var integridad = new IntegridadValida();
-            var auth = ActivatorUtilities.CreateInstance<AuthService>(Services, integridad);
-            Assert.True((await auth.LoginAsync("vendedor1", "vende1234")).ok);
-            var guardia = ActivatorUtilities.CreateInstance<OnlineGuardService>(Services, auth, integridad);
-            var vm = ActivatorUtilities.CreateInstance<CompradoresViewModel>(Services, guardia);
-            vm.RutaActual = "compradores";
-            return vm;
-        }
-
-        /// <summary>Runs the action on the main thread, answers the alert it shows and returns that alert.</summary>
-        public async Task<Alerta> ResponderAsync(Func<Task> accion, bool aceptar)
-        {
-            var alertas = EntornoHeadless.Alertas;
-            var antes = alertas.Historial.Count;
-            var tarea = EntornoHeadless.Hilo.InvocarAsync(accion);
-            await EsperarAsync(() => alertas.Historial.Count > antes);
-            var alerta = alertas.Historial[^1];
-            Assert.Same(alerta, alertas.Actual);
-            alertas.Responder(aceptar);
-            await tarea;
-            return alerta;
-        }
-
-        public static async Task EsperarAsync(Func<bool> condicion)
-        {
-            for (var i = 0; i < 300 && !condicion(); i++)
-                await Task.Delay(20);
-        }
-
-        private static string IniciarBackend()
-        {
-            var escucha = new TcpListener(IPAddress.Loopback, 0);
-            escucha.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)escucha.LocalEndpoint).Port}";
-            escucha.Stop();
-            var datos = Path.Combine(Path.GetTempPath(), "registros-backend-" + Guid.NewGuid().ToString("N"));
-            var entrada = System.Reflection.Assembly.Load("Backend").EntryPoint!;
-            new Thread(() => entrada.Invoke(null, [new[] { "--urls", url, "--data", datos }])) { IsBackground = true }.Start();
-            using var http = new HttpClient();
-            for (var i = 0; i < 100; i++)
-            {
-                try { if (http.GetAsync($"{url}/api/v2/health/live").Result.IsSuccessStatusCode) return url; }
-                catch (AggregateException) { Thread.Sleep(100); }
-            }
-            throw new InvalidOperationException("El backend no arrancó.");
-        }
+    private static async Task EsperarAsync(Func<bool> condicion)
+    {
+        for (var i = 0; i < 300 && !condicion(); i++)
+            await Task.Delay(20);
     }
 }
