@@ -23,13 +23,7 @@ internal static class VentaComun
     }
 
     /// <summary>Asks yes/no on the page on screen, through its dispatcher (the main thread).</summary>
-    public static Task<bool> ConfirmarAsync(string titulo, string mensaje)
-    {
-        Page? pagina = Shell.Current ?? Application.Current?.MainPage;
-        return pagina is null
-            ? Task.FromResult(false)
-            : pagina.Dispatcher.DispatchAsync(() => pagina.DisplayAlert(titulo, mensaje, "Sí", "No"));
-    }
+    public static Task<bool> ConfirmarAsync(string titulo, string mensaje) => PaisTiempos.AlertarAsync(titulo, mensaje, "Sí", "No");
 
     public static bool TryMonto(string? texto, out decimal monto) =>
         decimal.TryParse(texto?.Trim(), NumberStyles.Number, CultureInfo.InvariantCulture, out monto) && monto > 0;
