@@ -6,6 +6,7 @@ namespace TiemposMaui.Services;
 
 public sealed partial class SpeechInputService : ISpeechInputService
 {
+#if ANDROID
     /// <summary>
     /// Android half of the partial class; returns false when no application context exists, other
     /// platforms always return false.
@@ -18,7 +19,7 @@ public sealed partial class SpeechInputService : ISpeechInputService
 
         return Task.FromResult(AndroidSpeechForm.IsRecognitionAvailable(context));
     }
-#if !ANDROID
+#else
     public Task<bool> IsAvailableAsync() => Task.FromResult(false);
 #endif
 }

@@ -26,7 +26,7 @@ internal static class VentaComun
     public static Task<bool> ConfirmarAsync(string titulo, string mensaje) => PaisTiempos.AlertarAsync(titulo, mensaje, "Sí", "No");
 
     public static bool TryMonto(string? texto, out decimal monto) =>
-        decimal.TryParse(texto?.Trim(), NumberStyles.Number, CultureInfo.InvariantCulture, out monto) && monto > 0;
+        decimal.TryParse(texto?.Trim(), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out monto) && monto > 0;
 
     /// <summary>
     /// Prints on the configured printer. With forzar false it prints only when printing is on in
