@@ -191,7 +191,10 @@ public partial class ResumenDiarioViewModel : ViewModelBase
     private Task<ResultadoLoto?> ObtenerResultadoAsync(SorteoEntity sorteo, DateTime fecha)
     {
         var codigo = string.IsNullOrWhiteSpace(sorteo.CodigoApi) ? "diaria" : sorteo.CodigoApi;
-        var hora = string.IsNullOrWhiteSpace(sorteo.HoraResultado) ? null : sorteo.HoraResultado;
+        // As on Número premiado: without a catalog time, the service works it out from the draw's name.
+        var hora = !string.IsNullOrWhiteSpace(sorteo.HoraResultado) ? sorteo.HoraResultado
+            : !(sorteo.EsTica || sorteo.EsHonduras || sorteo.EsSalvador) ? ResultadoLotoService.ResolverHora(sorteo.Nombre)
+            : ResultadoLotoService.ResolverHoraJuega3Pais(sorteo.Nombre, sorteo.EsTica ? "tica" : sorteo.EsHonduras ? "honduras" : "salvador");
         return sorteo.EsTica ? _resultados.ObtenerPaisAsync("tica", codigo, fecha, hora)
             : sorteo.EsHonduras ? _resultados.ObtenerPaisAsync("honduras", codigo, fecha, hora)
             : sorteo.EsSalvador ? _resultados.ObtenerPaisAsync("salvador", codigo, fecha, hora)
@@ -325,7 +328,8 @@ public partial class ResumenDiarioViewModel : ViewModelBase
         var total = 0m;
         foreach (var parte in (monto ?? string.Empty).Split('+'))
         {
-            var limpio = new string(parte.Where(c => char.IsDigit(c) || c is '.' or ',' or '-').ToArray());
+            // The currency sign before the first digit may hold a dot ("L.100").
+            var limpio = new string(parte.SkipWhile(c => !char.IsDigit(c) && c != '-').Where(c => char.IsDigit(c) || c is '.' or ',' or '-').ToArray());
             if (decimal.TryParse(limpio, NumberStyles.Number, CultureInfo.InvariantCulture, out var valor)
                 || decimal.TryParse(limpio, NumberStyles.Number, CultureInfo.CurrentCulture, out valor))
                 total += valor;
