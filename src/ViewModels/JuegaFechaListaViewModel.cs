@@ -14,9 +14,6 @@ namespace TiemposMaui.ViewModels;
 /// </summary>
 public sealed partial class JuegaFechaListaViewModel : ViewModelBase
 {
-    private static readonly string[] Meses =
-        { "Enero", "Febrero", "Marzo", "Abril", "Mayo", "Junio", "Julio", "Agosto", "Septiembre", "Octubre", "Noviembre", "Diciembre" };
-
     private readonly ICompraRepository _compras;
     private readonly ISessionState _sesion;
 
@@ -50,7 +47,7 @@ public sealed partial class JuegaFechaListaViewModel : ViewModelBase
             .SelectMany(c => VentaService.ParsearVentasRaw(c.Ventas))
             .GroupBy(j => j.Numero)
             .Select(g => (Partes: g.Key.Split('/'), Monto: g.Sum(j => j.Monto)))
-            .OrderBy(f => Array.FindIndex(Meses, m => m.Equals(f.Partes.Length > 1 ? f.Partes[1] : string.Empty, StringComparison.OrdinalIgnoreCase)))
+            .OrderBy(f => Array.FindIndex(JuegaFechaViewModel.NombresMeses, m => m.Equals(f.Partes.Length > 1 ? f.Partes[1] : string.Empty, StringComparison.OrdinalIgnoreCase)))
             .ThenBy(f => int.TryParse(f.Partes[0], out var dia) ? dia : 0);
         foreach (var (partes, monto) in porFecha)
             Jugadas.Add(new VentaFecha { Dia = partes[0], Mes = partes.Length > 1 ? partes[1] : string.Empty, Monto = monto });

@@ -28,11 +28,13 @@ public sealed partial class JuegaFechaViewModel : ViewModelBase
     public ObservableCollection<VentaFecha> Apuestas { get; } = new();
 
     /// <summary>Month names as Juega Fecha · Ganadores writes them.</summary>
-    public List<string> Meses { get; } = new()
+    internal static readonly string[] NombresMeses =
     {
         "Enero", "Febrero", "Marzo", "Abril", "Mayo", "Junio",
         "Julio", "Agosto", "Septiembre", "Octubre", "Noviembre", "Diciembre"
     };
+
+    public List<string> Meses { get; } = new(NombresMeses);
 
     [ObservableProperty] private Sorteo? _sorteoSeleccionado;
     [ObservableProperty] private string _dia = string.Empty;

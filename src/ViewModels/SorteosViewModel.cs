@@ -28,10 +28,7 @@ public sealed partial class SorteosViewModel : SorteosListaViewModel
 
     public SorteosViewModel(ISorteoRepository sorteoRepository) : base(sorteoRepository) { }
 
-    private string Pais =>
-        RutaActual.Contains("tica") ? "tica"
-        : RutaActual.Contains("honduras") ? "honduras"
-        : RutaActual.Contains("salvador") ? "salvador" : "normal";
+    private string Pais => PaisTiempos.DesdeRuta(RutaActual);
 
     protected override string TituloPantalla() => Pais switch
     {

@@ -51,16 +51,15 @@ public partial class VentasViewModel : ViewModelBase
         Titulo = "Ventas";
     }
 
-    private bool EsTica => RutaActual.Contains("tica");
-    private bool EsHonduras => !EsTica && RutaActual.Contains("honduras");
-    private bool EsSalvador => !EsTica && !EsHonduras && RutaActual.Contains("salvador");
+    private string Pais => PaisTiempos.DesdeRuta(RutaActual);
+    private bool EsTica => Pais == "tica";
+    private bool EsHonduras => Pais == "honduras";
+    private bool EsSalvador => Pais == "salvador";
 
     /// <summary>The session keeps one current draw per country.</summary>
     private Sorteo? SorteoDeSesion
     {
-        get => EsTica ? _sesion.SorteoActualTica
-            : EsHonduras ? _sesion.SorteoActualHonduras
-            : EsSalvador ? _sesion.SorteoActualSalvador : _sesion.SorteoActual;
+        get => PaisTiempos.SorteoActual(_sesion, Pais);
         set
         {
             if (EsTica) _sesion.SorteoActualTica = value;

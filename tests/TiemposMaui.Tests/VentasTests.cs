@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using TiemposMaui.Data.Entities;
 using TiemposMaui.Data.Repositories;
 using TiemposMaui.Domain;
@@ -97,10 +95,7 @@ public sealed class VentasTests
     public async Task GuardiaEnLinea_ConElServidorCaidoNoVende()
     {
         var (app, guardia) = await CrearAsync();
-        var escucha = new TcpListener(IPAddress.Loopback, 0);
-        escucha.Start();
-        var caido = new ApiConfiguration { WebBaseUrl = $"http://127.0.0.1:{((IPEndPoint)escucha.LocalEndpoint).Port}" };
-        escucha.Stop();
+        var caido = new ApiConfiguration { WebBaseUrl = AppPrueba.UrlLibre() };
         var vm = await PantallaAsync<VentasViewModel>(app, typeof(VentasPage), await app.GuardiaAsync(caido), "Prueba");
 
         await app.En(() =>
