@@ -18,9 +18,6 @@ public sealed record OpcionMenu(string Titulo, string Ruta);
 /// </summary>
 public sealed partial class MenuViewModel : ViewModelBase
 {
-    private static readonly (string Sufijo, string Nombre)[] Paises =
-        [("", "Nicaragua"), ("tica", "Tica"), ("honduras", "Honduras"), ("salvador", "Salvador")];
-
     private readonly ISorteoRepository _sorteoRepository;
     private readonly ISessionState _sesion;
     private readonly IConfiguracionService _configuracion;
@@ -98,35 +95,13 @@ public sealed partial class MenuViewModel : ViewModelBase
         }
     }
 
-    private static IEnumerable<(string Titulo, string Ruta, bool Juega3)> Pantallas()
-    {
-        foreach (var (ruta, titulo) in new[] { ("ventas", "Ventas"), ("listas", "Listas"), ("exportarlista", "Exportar lista"),
-            ("compradores", "Compradores"), ("anulados", "Anulados"), ("numeropremiado", "Número premiado"), ("sorteos", "Sorteos") })
-        {
-            foreach (var (sufijo, pais) in Paises)
-                yield return ($"{titulo} {pais}", ruta + sufijo, false);
-        }
-
-        foreach (var (ruta, titulo) in new[] { ("parley", "Juega 3"), ("parleylista", "Juega 3 · Lista"),
-            ("parleyganadores", "Juega 3 · Ganadores"), ("sorteosjuega3", "Sorteos Juega 3") })
-        {
-            foreach (var (sufijo, pais) in Paises.Take(3))
-                yield return ($"{titulo} {pais}", ruta + sufijo, true);
-        }
-
-        yield return ("Juega Fecha", "juegafecha", false);
-        yield return ("Juega Fecha · Lista", "juegafechalista", false);
-        yield return ("Juega Fecha · Ganadores", "juegafechaganadores", false);
-        yield return ("Sorteos Juega Fecha", "sorteosjuegafecha", false);
-        yield return ("Restricciones", "restricciones", false);
-        yield return ("Fondo de cuentas", "fondocuentas", false);
-        yield return ("Parámetros", "parametros", false);
-        yield return ("Bitácora", "bitacora", false);
-        yield return ("Resumen diario", "resumendiario", false);
-        yield return ("Resumen por sorteo", "resumenporsorteo", false);
-        yield return ("Tutorial", "tutorial", false);
-        yield return ("Acerca de", "about", false);
-    }
+    /// <summary>The screens of the Shell's flyout, but the menu itself and Vender (Ventas Nicaragua).</summary>
+    private static IEnumerable<(string Titulo, string Ruta, bool Juega3)> Pantallas() =>
+        from item in Shell.Current.Items.OfType<FlyoutItem>()
+        where item.FlyoutItemIsVisible
+        let ruta = item.Items[0].Items[0].Route
+        where ruta is not ("menu" or "vender")
+        select (item.Title, ruta, ruta.StartsWith("parley") || ruta.StartsWith("sorteosjuega3"));
 
     [RelayCommand]
     private Task AbrirAsync(OpcionMenu? opcion) =>
