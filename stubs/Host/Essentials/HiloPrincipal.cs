@@ -62,20 +62,23 @@ public sealed class HiloPrincipal : IDispatcherProvider, IDispatcher
     /// Waits until the app has been idle for <paramref name="quieto"/> (at most <paramref name="maximo"/>): nothing run on
     /// the main thread, no HTTP request in flight and no other work on the thread pool (database calls run there).
     /// </summary>
-    public async Task EsperarCalmaAsync(TimeSpan quieto, TimeSpan maximo)
+    public Task EsperarCalmaAsync(TimeSpan quieto, TimeSpan maximo) =>
+        Task.Factory.StartNew(() => EsperarCalma(quieto, maximo), TaskCreationOptions.LongRunning);
+
+    // Runs on a thread of its own, outside the pool, so every busy pool thread is the app's work.
+    private void EsperarCalma(TimeSpan quieto, TimeSpan maximo)
     {
         var limite = DateTime.UtcNow + maximo;
         var desde = DateTime.UtcNow;
         var ejecutadas = Interlocked.Read(ref _ejecutadas);
         while (DateTime.UtcNow < limite)
         {
-            await Task.Delay(25);
+            Thread.Sleep(25);
             ThreadPool.GetMaxThreads(out var maximos, out _);
             ThreadPool.GetAvailableThreads(out var libres, out _);
             var ahora = Interlocked.Read(ref _ejecutadas);
-            // This method's own continuation is the one pool thread allowed to be busy.
             if (ahora != ejecutadas || _cola.Count > 0 || Volatile.Read(ref _peticionesHttp) > 0
-                || maximos - libres > 1 || ThreadPool.PendingWorkItemCount > 0)
+                || maximos - libres > 0 || ThreadPool.PendingWorkItemCount > 0)
             {
                 ejecutadas = ahora;
                 desde = DateTime.UtcNow;
