@@ -405,21 +405,22 @@ public sealed class LegacyTxtMigrator : ILegacyMigrator
         await _configRepo.GuardarAsync("MigracionCompletada", bool.TrueString).ConfigureAwait(false);
     }
 
-    private static IReadOnlyList<string> LeerLineas(string ruta)
+    private IReadOnlyList<string> LeerLineas(string ruta)
     {
         try
         {
             return File.ReadAllLines(ruta);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // A read error is treated as an empty file, so the caller still counts the file as
-            // processed.
+            // A read error is logged and the file read as empty. The migration is still marked
+            // completed, since running it again would insert the files already read a second time.
+            _bitacora.Error($"No se pudo leer '{Path.GetFileName(ruta)}'.", ex);
             return Array.Empty<string>();
         }
     }
 
-    private static string? LeerUltimaLinea(string ruta)
+    private string? LeerUltimaLinea(string ruta)
     {
         if (!File.Exists(ruta)) return null;
         try
@@ -427,8 +428,9 @@ public sealed class LegacyTxtMigrator : ILegacyMigrator
             // Trailing blank lines are skipped; for example "a\nb\n\n" gives "b".
             return File.ReadAllLines(ruta).LastOrDefault(l => !string.IsNullOrWhiteSpace(l))?.Trim();
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            _bitacora.Error($"No se pudo leer '{Path.GetFileName(ruta)}'.", ex);
             return null;
         }
     }

@@ -144,7 +144,9 @@ public sealed class AuthService : IAuthService
             if (!response.IsSuccessStatusCode)
             {
                 _logger.LogWarning("Refresh fallo con status {Status}", response.StatusCode);
-                await LogoutLocalSinServidorAsync();
+                // Solo un rechazo (4xx) borra la sesion local; un error del servidor (5xx) la conserva.
+                if ((int)response.StatusCode < 500)
+                    await LogoutLocalSinServidorAsync();
                 var detalle = await ExtraerDetalleErrorAsync(response);
                 return (false, detalle);
             }

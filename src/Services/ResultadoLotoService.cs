@@ -36,13 +36,13 @@ public sealed class ResultadoLotoService : IResultadoLotoService
         {
             resultados = await ObtenerDesdeBackendAsync("nicaragua", juego, fecha, cancellationToken).ConfigureAwait(false);
         }
-        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or JsonException or InvalidOperationException)
+        catch (Exception ex) when (!cancellationToken.IsCancellationRequested && ex is HttpRequestException or TaskCanceledException or JsonException or InvalidOperationException)
         {
             try
             {
                 resultados = await ObtenerDesdeFuenteDirectaAsync(juego, fecha, cancellationToken).ConfigureAwait(false);
             }
-            catch (Exception fallbackEx) when (fallbackEx is HttpRequestException or TaskCanceledException or JsonException)
+            catch (Exception fallbackEx) when (!cancellationToken.IsCancellationRequested && fallbackEx is HttpRequestException or TaskCanceledException or JsonException)
             {
                 resultados = [];
             }

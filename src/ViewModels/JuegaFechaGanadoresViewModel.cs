@@ -129,10 +129,9 @@ public sealed partial class JuegaFechaGanadoresViewModel : ViewModelBase
                 var temp = _sesion.SorteoActualJuegaFecha;
                 Sorteos.Clear();
                 List<Data.Entities.SorteoEntity> sorteosDb;
-                // A failed read gives an empty list instead of an error, so the screen shows no
-                // draws.
+                // A failed read gives an empty list and its message, so the screen shows no draws.
                 try { sorteosDb = await _sorteoRepository.ObtenerTodosAsync(); }
-                catch (Exception) { sorteosDb = new List<Data.Entities.SorteoEntity>(); }
+                catch (Exception ex) { sorteosDb = new List<Data.Entities.SorteoEntity>(); Mensaje = $"Error al cargar ganadores Juega Fecha: {ex.Message}"; }
                 foreach (var s in sorteosDb)
                 {
                     if (SorteosOficialesService.EstaDisponibleEnFecha(s, DateTime.Today) && s.EsJuegaFecha)
@@ -174,6 +173,7 @@ public sealed partial class JuegaFechaGanadoresViewModel : ViewModelBase
             return;
         }
 
+        var seleccionado = SorteoSeleccionado;
         EstaOcupado = true;
         try
         {
@@ -181,6 +181,8 @@ public sealed partial class JuegaFechaGanadoresViewModel : ViewModelBase
                 ? ResultadoLotoService.ResolverHora(SorteoSeleccionado.Nombre)
                 : SorteoSeleccionado.HoraResultado;
             var resultado = await _resultadoLoto.ObtenerAsync("fechas", DateTime.Today, hora!);
+            // A newer selection has started its own load; this older answer is dropped.
+            if (seleccionado != SorteoSeleccionado) return;
             // The month must be between 1 and 12 to index Meses; anything else, or a missing day,
             // is treated as not yet published.
             if (resultado?.Dia is null || resultado.Mes is null || resultado.Mes < 1 || resultado.Mes >= Meses.Count)
@@ -258,8 +260,6 @@ public sealed partial class JuegaFechaGanadoresViewModel : ViewModelBase
         }
 
         EstaOcupado = true;
-        // There is no catch here, so a failed calculation or update leaves the draw open and the
-        // exception propagates to the command.
         try
         {
             var resultado = await _premioService.CalcularPremiosJuegaFechaAsync(
@@ -288,6 +288,10 @@ public sealed partial class JuegaFechaGanadoresViewModel : ViewModelBase
                 // Clearing the session lets the next appearance pick the first available draw.
                 _sesion.SorteoActualJuegaFecha = null;
             }
+        }
+        catch (Exception ex)
+        {
+            Mensaje = $"Error al calcular ganadores Juega Fecha: {ex.Message}";
         }
         finally
         {

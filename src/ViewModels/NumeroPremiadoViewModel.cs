@@ -129,10 +129,11 @@ public sealed partial class NumeroPremiadoViewModel : ViewModelBase
             {
                 todosSorteos = await _sorteoRepository.ObtenerTodosAsync().ConfigureAwait(true);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // A repository failure leaves the list empty instead of aborting the screen load.
                 todosSorteos = [];
+                Mensaje = $"Error al cargar número premiado: {ex.Message}";
             }
 
             foreach (var s in todosSorteos)
@@ -196,6 +197,7 @@ public sealed partial class NumeroPremiadoViewModel : ViewModelBase
             return;
         }
 
+        var seleccionado = SorteoSeleccionado;
         EstaOcupado = true;
         try
         {
@@ -222,6 +224,8 @@ public sealed partial class NumeroPremiadoViewModel : ViewModelBase
             var resultado = pais == "normal"
                 ? await _resultadoLoto.ObtenerAsync(codigoApi, DateTime.Today, hora).ConfigureAwait(true)
                 : await _resultadoLoto.ObtenerPaisAsync(pais, codigoApi, DateTime.Today, hora).ConfigureAwait(true);
+            // A newer selection has started its own load; this older answer is dropped.
+            if (seleccionado != SorteoSeleccionado) return;
             if (resultado is null)
             {
                 // A null result at 18:00 gets its own message; any other null means the result is
@@ -292,9 +296,12 @@ public sealed partial class NumeroPremiadoViewModel : ViewModelBase
         EstaOcupado = true;
         try
         {
-            // Text that does not parse gives 0, so a non-numeric entry is calculated as the number
-            // 0 instead of being rejected.
             var premio = ParsearNumero(Numero1);
+            if (premio is < 0 or > 99)
+            {
+                Mensaje = "Digite un número de 00 a 99.";
+                return;
+            }
             // Consecutive and reventado numbers are always sent as 0 from this screen.
             var consecutivo = 0;
             var reventado = 0;
@@ -336,16 +343,18 @@ public sealed partial class NumeroPremiadoViewModel : ViewModelBase
                 else _sesion.SorteoActual = null;
             }
         }
+        catch (Exception ex)
+        {
+            Mensaje = $"Error al calcular premios: {ex.Message}";
+        }
         finally
         {
-            // There is no catch here, so errors from the calculation or the update escape the
-            // command.
             EstaOcupado = false;
         }
     }
 
-    // Devuelve 0 si el texto no es un entero válido
+    // Devuelve -1 si el texto no es un entero válido
     private static int ParsearNumero(string texto) =>
         int.TryParse(texto, System.Globalization.NumberStyles.Any,
-                     System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
+                     System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : -1;
 }

@@ -101,11 +101,12 @@ public sealed partial class ParleyGanadoresViewModel : ViewModelBase
             {
                 todos = await _sorteoRepository.ObtenerTodosAsync().ConfigureAwait(true);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // A repository failure leaves the list empty, which yields a null selection rather
-                // than an error message.
+                // A repository failure leaves the list empty, which yields a null selection, and
+                // says why.
                 todos = new List<SorteoEntity>();
+                Mensaje = "Error al cargar ganadores Juega3: " + ex.Message;
             }
 
             foreach (var sorteo in todos)
@@ -159,6 +160,7 @@ public sealed partial class ParleyGanadoresViewModel : ViewModelBase
             return;
         }
 
+        var seleccionado = SorteoSeleccionado;
         EstaOcupado = true;
 
         try
@@ -194,6 +196,8 @@ public sealed partial class ParleyGanadoresViewModel : ViewModelBase
 
                 resultado = await _resultadoLoto.ObtenerAsync("juega3", DateTime.Today, hora).ConfigureAwait(true);
             }
+            // A newer selection has started its own load; this older answer is dropped.
+            if (seleccionado != SorteoSeleccionado) return;
 
             if (resultado is null)
             {
@@ -238,6 +242,11 @@ public sealed partial class ParleyGanadoresViewModel : ViewModelBase
         try
         {
             var n1 = ParsearNumero(Numero1);
+            if (n1 is < 0 or > 999)
+            {
+                Mensaje = "Digite un número de 3 dígitos (000-999).";
+                return;
+            }
             // The parley is computed from one winning number. The second and third are always
             // passed as zero.
             var n2 = 0;
@@ -270,6 +279,10 @@ public sealed partial class ParleyGanadoresViewModel : ViewModelBase
                 Juega3Contexto.EstablecerSeleccion(_sesion, Pais, null);
             }
         }
+        catch (Exception ex)
+        {
+            Mensaje = "Error al calcular ganadores Juega3: " + ex.Message;
+        }
         finally
         {
             EstaOcupado = false;
@@ -279,9 +292,9 @@ public sealed partial class ParleyGanadoresViewModel : ViewModelBase
     private static int ParsearNumero(string texto)
     {
         // NumberStyles.Any accepts signs, spaces and thousands separators, so "1,234" parses as
-        // 1234. Text that cannot be parsed becomes 0, and 0 is still used as the winning number.
+        // 1234. Text that cannot be parsed becomes -1, which the caller rejects.
         return int.TryParse(texto, NumberStyles.Any, CultureInfo.InvariantCulture, out var valor)
             ? valor
-            : 0;
+            : -1;
     }
 }

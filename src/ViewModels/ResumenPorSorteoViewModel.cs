@@ -301,12 +301,13 @@ public sealed partial class ResumenPorSorteoViewModel : ResumenDiarioViewModel
 
     /// <summary>
     /// Matches on name and the flags listed here. EsParley on the purchase is compared with
-    /// EsJuega3 on the draw, and EsSalvador is not compared.
+    /// EsJuega3 on the draw.
     /// </summary>
     private static bool CoincideConSorteo(CompraEntity compra, SorteoEntity sorteo) =>
         compra.Sorteo == sorteo.Nombre
         && compra.EsTica == sorteo.EsTica
         && compra.EsHonduras == sorteo.EsHonduras
+        && compra.EsSalvador == sorteo.EsSalvador
         && compra.EsParley == sorteo.EsJuega3
         && compra.EsJuegaFecha == sorteo.EsJuegaFecha;
 
@@ -317,8 +318,8 @@ public sealed partial class ResumenPorSorteoViewModel : ResumenDiarioViewModel
             sorteos);
 
     /// <summary>
-    /// Compares EsSalvador as well, unlike CoincideConSorteo. When several draws match, the first
-    /// one in list order is returned.
+    /// Compares the same flags as CoincideConSorteo. When several draws match, the first one in
+    /// list order is returned.
     /// </summary>
     private static SorteoEntity? BuscarSorteoGrupo(
         string nombre, bool esTica, bool esHonduras, bool esSalvador,
@@ -328,6 +329,7 @@ public sealed partial class ResumenPorSorteoViewModel : ResumenDiarioViewModel
             s.Nombre == nombre
             && s.EsTica == esTica
             && s.EsHonduras == esHonduras
+            && s.EsSalvador == esSalvador
             && s.EsJuega3 == esParley
             && s.EsJuegaFecha == esJuegaFecha);
 

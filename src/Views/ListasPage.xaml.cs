@@ -11,8 +11,8 @@ public partial class ListasPage : ContentPage
         InitializeComponent();
         _viewModel = viewModel;
         BindingContext = _viewModel;
-        // Set once at construction because the view model instance is shared through dependency
-        // injection.
+        // Set once at construction: the view model is transient, so each page has its own and
+        // keeps this route (a country page sets its own after this).
         _viewModel.RutaActual = "listas";
     }
 

@@ -83,6 +83,7 @@ namespace Android.Content.PM
             {
                 VersionName = AndroidEntorno.VersionNombre,
                 LongVersionCode = AndroidEntorno.VersionCodigo,
+                VersionCode = (int)AndroidEntorno.VersionCodigo,
                 Signatures = flags.HasFlag(PackageInfoFlags.Signatures) ? [Firma] : null,
                 SigningInfo = flags.HasFlag(PackageInfoFlags.SigningCertificates) ? new SigningInfo([Firma]) : null,
             };
@@ -98,6 +99,7 @@ namespace Android.Content.PM
     {
         public string? VersionName { get; set; }
         public long LongVersionCode { get; set; }
+        public int VersionCode { get; set; }
         public IList<Signature>? Signatures { get; set; }
         public SigningInfo? SigningInfo { get; set; }
     }

@@ -87,6 +87,10 @@ public sealed class DominioTests
         Assert.Equal((EstadoVenta.RequiereConfirmacion, "Esta venta sobrepasa el monto de 25 ¿Desea realizarla?", null), (pide.Estado, pide.Mensaje, pide.Compra));
         Assert.Single(await app.Get<ICompraRepository>().ObtenerPorSorteoAsync(Sorteo));
 
+        // The check without saving sums a number repeated within the request, as the sale does: 60 + 30 + 30 > 100.
+        Assert.Equal(EstadoVenta.RequiereConfirmacion,
+            (await app.Get<IVentaService>().ValidarVentaAsync(Sorteo, [V(25, 30), V(25, 30)], "Ana", false, false)).Estado);
+
         Assert.Equal("1", (await VenderAsync(app, true, V(25, 50))).Compra!.NumFactura);
         Assert.Equal(110m, (await app.Get<IAcumuladoRepository>().ObtenerListaAsync(Sorteo, false))[25].Monto);
 
@@ -173,8 +177,9 @@ public sealed class DominioTests
         Assert.Equal(("70 - 30*", 30m, "40 - 50 "), (grilla[2].NumMont3, grilla[2].Monto, grilla[6].NumMont2));
         Assert.Equal(("33 - 0 ", "67 - 0 ", null), (grilla[33].NumMont1, grilla[33].NumMont2, grilla[33].NumMont3));
 
+        // With reventados the main columns keep the normal amounts; the R/ columns add the reventados.
         var reventados = await servicio.ConstruirGrillaAsync(Sorteo, true);
-        Assert.Equal(("05 - 20 ", "R/ 20", "R/ 0"), (reventados[5].NumMont1, reventados[5].NumMont4, reventados[6].NumMont5));
+        Assert.Equal(("05 - 150*", 150m, "R/ 20", "R/ 0"), (reventados[5].NumMont1, reventados[5].Monto, reventados[5].NumMont4, reventados[6].NumMont5));
     }
 
     [Fact]

@@ -95,6 +95,11 @@ public sealed class EnLineaTests
         var sesion = app.Get<ISessionState>();
         Assert.True(await auth.ValidateOnlineAsync());
 
+        // A server error on refresh is not a refusal: the session stays.
+        var refresco = sesion.RefreshToken;
+        Assert.False((await app.Crear<AuthService>(new ServidorEnError()).RefreshAsync()).ok);
+        Assert.Equal(refresco, sesion.RefreshToken);
+
         using var http = new HttpClient();
         (await http.PostAsJsonAsync($"{app.Backend}/api/v2/mobile/auth/logout", new { refresh_token = sesion.RefreshToken })).EnsureSuccessStatusCode();
 
@@ -194,6 +199,15 @@ public sealed class EnLineaTests
 
     private static string CarpetaNueva() =>
         Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bettix-backend-" + Guid.NewGuid().ToString("N"))).FullName;
+
+    /// <summary>An HTTP client factory whose server answers every request with 503.</summary>
+    private sealed class ServidorEnError : HttpMessageHandler, IHttpClientFactory
+    {
+        public HttpClient CreateClient(string name) => new(this, disposeHandler: false);
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage pedido, CancellationToken cancelacion) =>
+            Task.FromResult(new HttpResponseMessage(HttpStatusCode.ServiceUnavailable));
+    }
 
     /// <summary>The app's HTTP client factory, noting the tickets each request sends.</summary>
     private sealed class Red() : DelegatingHandler(new HttpClientHandler()), IHttpClientFactory

@@ -43,6 +43,10 @@ public sealed class SorteosTests
 
         await vm.CalcularCommand.ExecuteAsync(null);
         Assert.Equal("Debe digitar el número premiado.", vm.Mensaje);
+        // A mistyped number is refused, not calculated as 0.
+        vm.Numero1 = "4x";
+        await vm.CalcularCommand.ExecuteAsync(null);
+        Assert.Equal("Digite un número de 00 a 99.", vm.Mensaje);
         Assert.Null((await app.Get<ISorteoRepository>().ObtenerPorNombreAsync("Salvador 11am"))!.CerradoHasta);
     }
 
@@ -57,6 +61,11 @@ public sealed class SorteosTests
 
         await vm.AparecerCommand.ExecuteAsync(null);
         Assert.Equal(("Juega 3 Tica · Ganadores", "Juega 3 Tica 1pm", "123"), (vm.Titulo, vm.SorteoActual, vm.Numero1));
+        // A mistyped number is refused, not calculated as 000.
+        vm.Numero1 = "12e";
+        await vm.CalcularCommand.ExecuteAsync(null);
+        Assert.Equal(("Digite un número de 3 dígitos (000-999).", 0), (vm.Mensaje, vm.Ganadores.Count));
+        vm.Numero1 = "123";
         await vm.CalcularCommand.ExecuteAsync(null);
 
         Assert.Equal("1", Assert.Single(vm.Ganadores).NumFactura);

@@ -52,9 +52,9 @@ public sealed class ListaGrillaService : IListaGrillaService
 
         var restricciones = await _restricciones.ObtenerTodasAsync().ConfigureAwait(false);
 
-        // The amounts shown, the row totals and the percentage base all come from the chosen list;
-        // the other list feeds only the "R/" columns.
-        var fuente = incluirReventados ? acumuladosReventados : acumuladosNormales;
+        // The amounts shown, the row totals and the percentage base all come from the normal list;
+        // the reventados list feeds only the "R/" columns.
+        var fuente = acumuladosNormales;
         // Percentage limits apply to this grand total, e.g. "5%" with a total of 20000 gives a
         // limit of 1000.
         var totalGeneral = fuente.Sum(a => (double)a.Monto);
@@ -102,8 +102,7 @@ public sealed class ListaGrillaService : IListaGrillaService
 
             if (incluirReventados)
             {
-                // These indices assume the reventados list is as long as the normal one even when
-                // the normal list is the one shown.
+                // These indices assume the reventados list is as long as the normal one shown.
                 fila.NumMont4 = $"R/ {acumuladosReventados[i].Monto}";
                 fila.NumMont5 = $"R/ {acumuladosReventados[i + Filas].Monto}";
 
@@ -139,11 +138,12 @@ public sealed class ListaGrillaService : IListaGrillaService
             return 0;
         }
 
-        // "12.5%" becomes 0.125 × total. Unlike the fixed-amount branch below, bad text here
-        // throws instead of giving 0.
+        // "12.5%" becomes 0.125 × total. As in the fixed-amount branch below, bad text gives 0.
         if (texto.Contains('%'))
         {
-            return (double.Parse(texto.TrimEnd('%'), CultureInfo.InvariantCulture) / 100d) * total;
+            return double.TryParse(texto.TrimEnd('%'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var porcentaje)
+                ? (porcentaje / 100d) * total
+                : 0;
         }
 
         // Fixed amounts use the invariant culture, so "1,500" reads as 1500 and "1.5" reads as

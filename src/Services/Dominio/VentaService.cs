@@ -245,7 +245,10 @@ public sealed class VentaService : IVentaService
         {
             // Porcentaje sobre el total de la lista.
             var porcentajeStr = textoMonto.TrimEnd('%');
-            var porcentaje = decimal.Parse(porcentajeStr, System.Globalization.CultureInfo.InvariantCulture);
+            if (!decimal.TryParse(porcentajeStr, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var porcentaje))
+            {
+                return 0m;
+            }
             // Total * porcentaje / 100.
             return totalLista * porcentaje / CantidadNumeros;
         }
@@ -677,6 +680,7 @@ public sealed class VentaService : IVentaService
 
         var fueraDeLimite = new System.Text.StringBuilder();
         var fueraRechazados = new System.Text.StringBuilder();
+        var nuevosMontos = acumulado.ToDictionary(a => a.Numero, a => a.Monto);
 
         foreach (var venta in ventas)
         {
@@ -689,14 +693,18 @@ public sealed class VentaService : IVentaService
                 continue;
             }
 
-            // Unlike RegistrarVentaAsync, this reads the stored total for each line on its own, so
-            // repeated numbers in one request are not summed against each other.
-            var actual = acumulado.FirstOrDefault(a => a.Numero == venta.Numero)?.Monto ?? 0m;
+            // As in RegistrarVentaAsync, a number repeated within one request adds up, so its
+            // second line is checked against the first line's projected total.
+            var actual = nuevosMontos.TryGetValue(venta.Numero, out var m) ? m : 0m;
             var proyectado = actual + venta.Monto;
             var limite = ObtenerRestriccion(restricciones, venta.Numero, totalLista);
             if (!confirmadaPorUsuario && limite > 0 && proyectado > limite)
             {
                 fueraDeLimite.Append(venta.Numero).Append('-');
+            }
+            else
+            {
+                nuevosMontos[venta.Numero] = proyectado;
             }
         }
 

@@ -81,7 +81,8 @@ public sealed class DispositivoServiceAndroid : IDispositivoService
             var pm = context.PackageManager;
             var info = pm?.GetPackageInfo(context.PackageName, 0);
             var versionName = info?.VersionName ?? string.Empty;
-            var versionCode = info == null ? 0 : info.LongVersionCode;
+            // LongVersionCode exists from API 28; older versions have only VersionCode.
+            var versionCode = info == null ? 0 : OperatingSystem.IsAndroidVersionAtLeast(28) ? info.LongVersionCode : info.VersionCode;
             // Gives "2.1 (15)", or just "15" when there is no version name; "0" when the package
             // info is null.
             return string.IsNullOrEmpty(versionName) ? versionCode.ToString() : $"{versionName} ({versionCode})";
