@@ -37,7 +37,7 @@ public sealed class SorteosTests
         var app = await AppPrueba.CrearAsync();
         var vm = app.Modelo<NumeroPremiadoViewModel>(typeof(NumeroPremiadoSalvadorPage));
 
-        await vm.AparecerCommand.ExecuteAsync(null);
+        await app.En(() => vm.AparecerCommand.ExecuteAsync(null));
         Assert.Equal(("Salvador 11am", ""), (vm.SorteoActual, vm.Numero1));
         Assert.Equal("El resultado oficial de este sorteo todavía no está publicado.", vm.Mensaje);
 
@@ -59,7 +59,8 @@ public sealed class SorteosTests
         await app.PublicarResultadoAsync("costarica", "monazos3", new { hora = "13:00", resultado = "123" });
         var vm = app.Modelo<ParleyGanadoresViewModel>(typeof(ParleyGanadoresTicaPage));
 
-        await vm.AparecerCommand.ExecuteAsync(null);
+        // On the main thread, as the page appears, so the draw picker follows the list at once.
+        await app.En(() => vm.AparecerCommand.ExecuteAsync(null));
         Assert.Equal(("Juega 3 Tica · Ganadores", "Juega 3 Tica 1pm", "123"), (vm.Titulo, vm.SorteoActual, vm.Numero1));
         // A mistyped number is refused, not calculated as 000.
         vm.Numero1 = "12e";
