@@ -175,8 +175,8 @@ public sealed class AuthService : IAuthService
             return _sessionState.VendedorActual;
         }
 
-        var ok = await BootstrapAsync();
-        return ok.ok ? _sessionState.VendedorActual : null;
+        var resultado = await BootstrapAsync();
+        return resultado.ok ? _sessionState.VendedorActual : null;
     }
 
     public async Task<(bool ok, string message)> BootstrapAsync()
@@ -431,8 +431,8 @@ public sealed class AuthService : IAuthService
         if (!string.IsNullOrEmpty(_sessionState.RefreshToken) &&
             _sessionState.RefreshTokenExpiresAt > DateTime.UtcNow)
         {
-            var ok = await RefreshAsync();
-            if (ok.ok && !string.IsNullOrEmpty(_sessionState.AccessToken))
+            var resultado = await RefreshAsync();
+            if (resultado.ok && !string.IsNullOrEmpty(_sessionState.AccessToken))
             {
                 return _sessionState.AccessToken;
             }

@@ -164,7 +164,7 @@ public sealed class ResultadoLotoService : IResultadoLotoService
                 continue;
             }
 
-            var item2 = new ResultadoLoto
+            var resultado = new ResultadoLoto
             {
                 Juego = juego,
                 Fecha = fecha.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
@@ -174,29 +174,29 @@ public sealed class ResultadoLotoService : IResultadoLotoService
 
             if (juego == "diaria" && esferas.Count >= 4)
             {
-                item2.Digitos = esferas.Take(2).ToList();
-                item2.Resultado = string.Concat(item2.Digitos);
-                item2.MultiX = esferas[2];
-                item2.MasUno = esferas[3];
+                resultado.Digitos = esferas.Take(2).ToList();
+                resultado.Resultado = string.Concat(resultado.Digitos);
+                resultado.MultiX = esferas[2];
+                resultado.MasUno = esferas[3];
             }
             else if (juego == "fechas" && esferas.Count >= 2)
             {
                 var meses = new[] { "ENE", "FEB", "MAR", "ABR", "MAY", "JUN", "JUL", "AGO", "SEP", "OCT", "NOV", "DIC" };
-                item2.Dia = int.Parse(esferas[0], CultureInfo.InvariantCulture);
-                item2.Mes = Array.IndexOf(meses, esferas[1].ToUpperInvariant()) + 1;
-                item2.Resultado = $"{item2.Dia:00}-{esferas[1].ToUpperInvariant()}";
+                resultado.Dia = int.Parse(esferas[0], CultureInfo.InvariantCulture);
+                resultado.Mes = Array.IndexOf(meses, esferas[1].ToUpperInvariant()) + 1;
+                resultado.Resultado = $"{resultado.Dia:00}-{esferas[1].ToUpperInvariant()}";
             }
             else if (juego == "juega3" && esferas.Count >= 3)
             {
-                item2.Digitos = esferas.Take(3).ToList();
-                item2.Resultado = string.Concat(item2.Digitos);
+                resultado.Digitos = esferas.Take(3).ToList();
+                resultado.Resultado = string.Concat(resultado.Digitos);
             }
             else
             {
                 continue;
             }
 
-            resultados.Add(item2);
+            resultados.Add(resultado);
         }
 
         return resultados.OrderByDescending(r => r.Hora, StringComparer.Ordinal).ToList();

@@ -126,7 +126,7 @@ public sealed partial class JuegaFechaGanadoresViewModel : ViewModelBase
             try
             {
                 await SorteosOficialesService.AsegurarAsync(_sorteoRepository);
-                var temp = _sesion.SorteoActualJuegaFecha;
+                var guardado = _sesion.SorteoActualJuegaFecha;
                 Sorteos.Clear();
                 List<Data.Entities.SorteoEntity> sorteosDb;
                 // A failed read gives an empty list and its message, so the screen shows no draws.
@@ -139,12 +139,12 @@ public sealed partial class JuegaFechaGanadoresViewModel : ViewModelBase
                 }
                 // The session draw is matched by name, because the list holds fresh objects; if it
                 // is no longer available today the selection becomes null.
-                SorteoSeleccionado = temp is not null
-                    ? Sorteos.FirstOrDefault(s => s.Nombre == temp.Nombre)
+                SorteoSeleccionado = guardado is not null
+                    ? Sorteos.FirstOrDefault(s => s.Nombre == guardado.Nombre)
                     : Sorteos.FirstOrDefault();
                 // The session is seeded only when it was empty, so an existing choice is not
                 // replaced by the first entry.
-                if (temp is null && SorteoSeleccionado is not null)
+                if (guardado is null && SorteoSeleccionado is not null)
                     _sesion.SorteoActualJuegaFecha = SorteoSeleccionado;
                 SorteoActual = SorteoSeleccionado?.Nombre ?? string.Empty;
             }
@@ -192,8 +192,8 @@ public sealed partial class JuegaFechaGanadoresViewModel : ViewModelBase
             }
             // Only first place comes from the official result, so the second and third places are
             // cleared to avoid mixing them with an earlier entry.
-            Dia1 = resultado.Dia!.Value.ToString("00", CultureInfo.InvariantCulture);
-            Mes1 = Meses[resultado.Mes!.Value];
+            Dia1 = resultado.Dia.Value.ToString("00", CultureInfo.InvariantCulture);
+            Mes1 = Meses[resultado.Mes.Value];
             Dia2 = Dia3 = string.Empty;
             Mes2 = Mes3 = string.Empty;
             Mensaje = $"Resultado oficial cargado: {Dia1} de {Mes1} · {resultado.Hora} · sorteo #{resultado.NumeroSorteo}.";

@@ -80,12 +80,12 @@ public sealed partial class MenuViewModel : ViewModelBase
             SorteoSeleccionado = Sorteos.FirstOrDefault(s => s.Nombre == elegido);
             SorteoActual = SorteoSeleccionado?.Nombre ?? string.Empty;
 
-            var juega3 = _sesion.ParleyActivo && await _configuracion.ObtenerParleyHabilitadoAsync();
-            var juegaFecha = _sesion.JuegaFechaActivo && await _configuracion.ObtenerJuegaFechaHabilitadoAsync();
+            var juega3Habilitado = _sesion.ParleyActivo && await _configuracion.ObtenerParleyHabilitadoAsync();
+            var juegaFechaHabilitado = _sesion.JuegaFechaActivo && await _configuracion.ObtenerJuegaFechaHabilitadoAsync();
             Opciones.Clear();
-            foreach (var (titulo, ruta, juego3) in Pantallas())
+            foreach (var (titulo, ruta, esJuega3) in Pantallas())
             {
-                if ((juego3 && !juega3) || (ruta.StartsWith("juegafecha") && !juegaFecha)) continue;
+                if ((esJuega3 && !juega3Habilitado) || (ruta.StartsWith("juegafecha") && !juegaFechaHabilitado)) continue;
                 Opciones.Add(new OpcionMenu(titulo, ruta));
             }
         }

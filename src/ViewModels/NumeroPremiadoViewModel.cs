@@ -108,21 +108,21 @@ public sealed partial class NumeroPremiadoViewModel : ViewModelBase
             var ruta = string.IsNullOrEmpty(RutaActual)
                 ? Shell.Current?.CurrentState?.Location?.ToString() ?? ""
                 : RutaActual;
-            var modo = ruta.Contains("tica")
+            var pais = ruta.Contains("tica")
                 ? "tica"
                 : ruta.Contains("honduras")
                     ? "honduras"
                     : ruta.Contains("salvador") ? "salvador" : "normal";
-            Titulo = modo == "tica"
+            Titulo = pais == "tica"
                 ? "Número premiado Tica 🇨🇷"
-                : modo == "honduras"
+                : pais == "honduras"
                     ? "Número premiado Honduras 🇭🇳"
-                    : modo == "salvador" ? "Número premiado Salvador 🇸🇻" : "Número premiado";
-            var sorteoActualPais = modo == "tica"
+                    : pais == "salvador" ? "Número premiado Salvador 🇸🇻" : "Número premiado";
+            var sorteoActualPais = pais == "tica"
                 ? _sesion.SorteoActualTica
-                : modo == "honduras"
+                : pais == "honduras"
                     ? _sesion.SorteoActualHonduras
-                    : modo == "salvador" ? _sesion.SorteoActualSalvador : _sesion.SorteoActual;
+                    : pais == "salvador" ? _sesion.SorteoActualSalvador : _sesion.SorteoActual;
             Sorteos.Clear();
             List<Data.Entities.SorteoEntity> todosSorteos;
             try
@@ -142,14 +142,14 @@ public sealed partial class NumeroPremiadoViewModel : ViewModelBase
                 if (!SorteosOficialesService.EstaDisponibleEnFecha(s, DateTime.Today)) continue;
                 if (s.EsJuega3 || s.EsJuegaFecha) continue;
 
-                if (modo == "tica" && !s.EsTica) continue;
-                if (modo == "honduras" && !s.EsHonduras) continue;
-                if (modo == "salvador" && !s.EsSalvador) continue;
+                if (pais == "tica" && !s.EsTica) continue;
+                if (pais == "honduras" && !s.EsHonduras) continue;
+                if (pais == "salvador" && !s.EsSalvador) continue;
                 // The "normal" screen excludes every country-specific draw, so each draw shows on
                 // exactly one screen.
-                if (modo == "normal" && (s.EsTica || s.EsHonduras || s.EsSalvador)) continue;
+                if (pais == "normal" && (s.EsTica || s.EsHonduras || s.EsSalvador)) continue;
 
-                Sorteos.Add(MapeadoresDominio.ToDominio(s));
+                Sorteos.Add(s.ToDominio());
             }
             // The remembered draw is matched by name. If it is no longer offered today, the
             // selection becomes null rather than falling back to the first draw.
@@ -161,9 +161,9 @@ public sealed partial class NumeroPremiadoViewModel : ViewModelBase
             // default.
             if (sorteoActualPais == null && SorteoSeleccionado != null)
             {
-                if (modo == "tica") _sesion.SorteoActualTica = SorteoSeleccionado;
-                else if (modo == "honduras") _sesion.SorteoActualHonduras = SorteoSeleccionado;
-                else if (modo == "salvador") _sesion.SorteoActualSalvador = SorteoSeleccionado;
+                if (pais == "tica") _sesion.SorteoActualTica = SorteoSeleccionado;
+                else if (pais == "honduras") _sesion.SorteoActualHonduras = SorteoSeleccionado;
+                else if (pais == "salvador") _sesion.SorteoActualSalvador = SorteoSeleccionado;
                 else _sesion.SorteoActual = SorteoSeleccionado;
             }
             SorteoActual = SorteoSeleccionado?.Nombre ?? string.Empty;

@@ -568,13 +568,12 @@ public sealed class VentaService : IVentaService
 
         var ventasList = ParsearVentasRaw(ventasRaw);
         decimal totalInversion = 0m;
-        foreach (var (Numero, Monto) in ventasList)
+        foreach (var (numStr, monto) in ventasList)
         {
-            var numStr = Numero;
             // Whole amounts print with no decimals and others with two. Example: 5 prints as 5 and
             // 2.5 as 2.50. The gain is amount times multiplier, so 5 * 80 = 400.
-            var mStr = (Monto % 1 == 0) ? $"{signo}{Monto:0}" : $"{signo}{Monto:N2}";
-            var gan = Monto * multiplicador;
+            var mStr = (monto % 1 == 0) ? $"{signo}{monto:0}" : $"{signo}{monto:N2}";
+            var gan = monto * multiplicador;
             var gStr = (gan % 1 == 0) ? $"{signo}{gan:0}" : $"{signo}{gan:N2}";
 
             if (esJuegaFecha)
@@ -586,22 +585,22 @@ public sealed class VentaService : IVentaService
                 var mesComp = partes.Length > 1 ? partes[1] : string.Empty;
                 var mesTrunc = mesComp.Length > 6 ? mesComp.Substring(0, 6) : mesComp;
 
-                var app = ("  " + dia).PadRight(9);
+                var diaPad = ("  " + dia).PadRight(9);
                 var mesPad = (" " + mesTrunc).PadRight(8);
                 var nPad = mStr.PadLeft(7);
                 var gPad = gStr.PadLeft(8);
-                sb.Append(app).Append(mesPad).Append(nPad).Append(gPad).AppendLine();
+                sb.Append(diaPad).Append(mesPad).Append(nPad).Append(gPad).AppendLine();
             }
             else
             {
                 // Both prefixes are 9 characters wide (3-digit numbers get one less leading
                 // space), so 9 + 11 + 12 fills the 32 columns.
-                var short_num = numStr.Length == 3 ? $"  {numStr}    " : $"   {numStr}    ";
-                var app = mStr.PadLeft(11);
+                var numPad = numStr.Length == 3 ? $"  {numStr}    " : $"   {numStr}    ";
+                var mPad = mStr.PadLeft(11);
                 var gPad = gStr.PadLeft(12);
-                sb.Append(short_num).Append(app).Append(gPad).AppendLine();
+                sb.Append(numPad).Append(mPad).Append(gPad).AppendLine();
             }
-            totalInversion += Monto;
+            totalInversion += monto;
         }
 
         if (esReventado && !string.IsNullOrWhiteSpace(ventaReventadaRaw))
@@ -613,16 +612,15 @@ public sealed class VentaService : IVentaService
             decimal.TryParse(strVal, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var factorRev);
 
             var revList = ParsearVentasRaw(ventaReventadaRaw);
-            foreach (var (Numero, Monto) in revList)
+            foreach (var (numStr, monto) in revList)
             {
-                var numStr = Numero;
-                var short_num = numStr.Length == 3 ? $"  {numStr}    " : $"   {numStr}    ";
-                var app = ((Monto % 1 == 0) ? $"{signo}{Monto:0}" : $"{signo}{Monto:N2}").PadLeft(11);
-                var gRev = Monto * factorRev;
+                var numPad = numStr.Length == 3 ? $"  {numStr}    " : $"   {numStr}    ";
+                var mPad = ((monto % 1 == 0) ? $"{signo}{monto:0}" : $"{signo}{monto:N2}").PadLeft(11);
+                var gRev = monto * factorRev;
                 var gPad = ((gRev % 1 == 0) ? $"{signo}{gRev:0}" : $"{signo}{gRev:N2}").PadLeft(12);
-                sb.Append(short_num).Append(app).Append(gPad).AppendLine();
+                sb.Append(numPad).Append(mPad).Append(gPad).AppendLine();
                 // The printed total includes the reventado amounts.
-                totalInversion += Monto;
+                totalInversion += monto;
             }
         }
 

@@ -17,7 +17,7 @@ namespace TiemposMaui.Platforms.Android.Servicios
         private const string UuidSpp = "00001101-0000-1000-8000-00805f9b34fb";
 
         private static readonly byte[] EscInit = { 0x1B, 0x40 };
-        private static readonly byte[] AlimentarYCortar = { 0x0A, 0x0A, 0x0A };
+        private static readonly byte[] AlimentarPapel = { 0x0A, 0x0A, 0x0A };
 
         private readonly ILogger<ImpresoraServiceAndroid> _logger;
         private readonly IConfiguracionService _configuracion;
@@ -146,34 +146,34 @@ namespace TiemposMaui.Platforms.Android.Servicios
                     throw new InvalidOperationException("El socket no expone flujo de salida.");
 
                 // Inicializar impresora
-                await output!.WriteAsync(EscInit, 0, EscInit.Length).ConfigureAwait(false);
+                await output.WriteAsync(EscInit, 0, EscInit.Length).ConfigureAwait(false);
 
                 // Enviar logo si existe
                 if (logoBytes != null && logoBytes.Length > 0)
                 {
                     // Alinear al centro para el logo (ESC a 1)
                     byte[] centerCmd = { 0x1B, 0x61, 1 };
-                    await output!.WriteAsync(centerCmd, 0, centerCmd.Length).ConfigureAwait(false);
+                    await output.WriteAsync(centerCmd, 0, centerCmd.Length).ConfigureAwait(false);
 
-                    await output!.WriteAsync(logoBytes, 0, logoBytes.Length).ConfigureAwait(false);
+                    await output.WriteAsync(logoBytes, 0, logoBytes.Length).ConfigureAwait(false);
 
                     // Restaurar alineación a izquierda (ESC a 0)
                     byte[] leftCmd = { 0x1B, 0x61, 0 };
-                    await output!.WriteAsync(leftCmd, 0, leftCmd.Length).ConfigureAwait(false);
+                    await output.WriteAsync(leftCmd, 0, leftCmd.Length).ConfigureAwait(false);
 
                     // Pequeño avance de línea antes del texto
                     byte[] feed = Encoding.UTF8.GetBytes("\n");
-                    await output!.WriteAsync(feed, 0, feed.Length).ConfigureAwait(false);
+                    await output.WriteAsync(feed, 0, feed.Length).ConfigureAwait(false);
                 }
 
                 // Imprimir texto
                 var bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(textoTicket + "\n");
-                await output!.WriteAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
+                await output.WriteAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
 
                 // Alimentar papel
-                await output!.WriteAsync(AlimentarYCortar, 0, AlimentarYCortar.Length).ConfigureAwait(false);
+                await output.WriteAsync(AlimentarPapel, 0, AlimentarPapel.Length).ConfigureAwait(false);
 
-                await output!.FlushAsync().ConfigureAwait(false);
+                await output.FlushAsync().ConfigureAwait(false);
                 await Task.Delay(500).ConfigureAwait(false);
 
                 return true;
