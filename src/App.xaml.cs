@@ -14,7 +14,7 @@ public partial class App : Application
     private readonly SyncService _syncService;
     private readonly IDailySessionService _dailySessionService;
     private readonly IAppIntegrityService _integrityService;
-    private readonly Microsoft.Extensions.Logging.ILogger<App> _logger;
+    private readonly ILogger<App> _logger;
     private readonly ISorteoRepository _sorteos;
     private readonly ApiConfiguration _api;
     private readonly IAppUpdateService _appUpdateService;
@@ -31,7 +31,7 @@ public partial class App : Application
         ApiConfiguration api,
         IAppUpdateService appUpdateService,
         IServiceProvider services,
-        Microsoft.Extensions.Logging.ILogger<App> logger)
+        ILogger<App> logger)
     {
         InitializeComponent();
         _migrador = migrador;

@@ -51,7 +51,7 @@ public sealed class Compra
                 // Any parse error drops the whole result, including parts already added, leaving
                 // an empty list.
                 foreach (var v in VentaService.ParsearVentasRaw(Ventas))
-                    r.Add(new VentaDetalle { Numero = v.Item1, Monto = v.Item2 });
+                    r.Add(new VentaDetalle { Numero = v.Numero, Monto = v.Monto });
             }
             catch { /* ignoramos */ }
             return r;

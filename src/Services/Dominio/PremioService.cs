@@ -110,7 +110,7 @@ public sealed class PremioService : IPremioService
                 double? montoRevSolo = null;
                 // Only the reventado amount is used. Its numbers are ignored and the normal pair's
                 // numbers decide the win.
-                if (hayRev && i < paresRev.Length && TryParsearPar(paresRev[i], out double montoRevLocal, out var numeroRevP1))
+                if (hayRev && i < paresRev.Length && TryParsearPar(paresRev[i], out double montoRevLocal, out _))
                 {
                     montoRevSolo = montoRevLocal;
                 }
@@ -121,9 +121,9 @@ public sealed class PremioService : IPremioService
                  {
                      // There is no zero check on the first number, so 0 matches "00" and "0" on
                      // purpose.
-                     if ((num == strNum1 || num == numeroPremiado1.ToString(CultureInfo.InvariantCulture)))
+                     if (num == strNum1 || num == numeroPremiado1.ToString(CultureInfo.InvariantCulture))
                      {
-                         compra.Premio += (decimal)montoNormal * (decimal)sorteoDominio.Primero;
+                         compra.Premio += (decimal)montoNormal * sorteoDominio.Primero;
                          premio1 += montoNormal * sorteoDominio.Primero;
 
                          if (montoRevSolo.HasValue)
@@ -137,13 +137,13 @@ public sealed class PremioService : IPremioService
                     // second.
                     if (numeroPremiado2 != 0 && (num == strNum2 || num == numeroPremiado2.ToString(CultureInfo.InvariantCulture)))
                     {
-                        compra.Premio += (decimal)montoNormal * (decimal)sorteoDominio.Segundo;
+                        compra.Premio += (decimal)montoNormal * sorteoDominio.Segundo;
                         premio2 += montoNormal * sorteoDominio.Segundo;
                     }
 
                     if (numeroPremiado3 != 0 && (num == strNum3 || num == numeroPremiado3.ToString(CultureInfo.InvariantCulture)))
                     {
-                        compra.Premio += (decimal)montoNormal * (decimal)sorteoDominio.Tercero;
+                        compra.Premio += (decimal)montoNormal * sorteoDominio.Tercero;
                         premio3 += montoNormal * sorteoDominio.Tercero;
                     }
                 }
@@ -259,17 +259,17 @@ public sealed class PremioService : IPremioService
 
                     if (n == strP1 || n == numeroPremiado1.ToString(CultureInfo.InvariantCulture))
                     {
-                        compra.Premio += (decimal)monto * (decimal)sorteoDominio.Primero;
+                        compra.Premio += (decimal)monto * sorteoDominio.Primero;
                         premio1       += monto * sorteoDominio.Primero;
                     }
                     if (numeroPremiado2 != 0 && (n == strP2 || n == numeroPremiado2.ToString(CultureInfo.InvariantCulture)))
                     {
-                        compra.Premio += (decimal)monto * (decimal)sorteoDominio.Segundo;
+                        compra.Premio += (decimal)monto * sorteoDominio.Segundo;
                         premio2       += monto * sorteoDominio.Segundo;
                     }
                     if (numeroPremiado3 != 0 && (n == strP3 || n == numeroPremiado3.ToString(CultureInfo.InvariantCulture)))
                     {
-                        compra.Premio += (decimal)monto * (decimal)sorteoDominio.Tercero;
+                        compra.Premio += (decimal)monto * sorteoDominio.Tercero;
                         premio3       += monto * sorteoDominio.Tercero;
                     }
                 }
@@ -354,17 +354,17 @@ public sealed class PremioService : IPremioService
                     // text.
                     if (fecha == strFecha1 && !string.IsNullOrWhiteSpace(diaPremiado1))
                     {
-                        compra.Premio += (decimal)monto * (decimal)sorteoDominio.Primero;
+                        compra.Premio += (decimal)monto * sorteoDominio.Primero;
                         premio1       += monto * sorteoDominio.Primero;
                     }
                     if (fecha == strFecha2 && !string.IsNullOrWhiteSpace(diaPremiado2))
                     {
-                        compra.Premio += (decimal)monto * (decimal)sorteoDominio.Segundo;
+                        compra.Premio += (decimal)monto * sorteoDominio.Segundo;
                         premio2       += monto * sorteoDominio.Segundo;
                     }
                     if (fecha == strFecha3 && !string.IsNullOrWhiteSpace(diaPremiado3))
                     {
-                        compra.Premio += (decimal)monto * (decimal)sorteoDominio.Tercero;
+                        compra.Premio += (decimal)monto * sorteoDominio.Tercero;
                         premio3       += monto * sorteoDominio.Tercero;
                     }
                 }

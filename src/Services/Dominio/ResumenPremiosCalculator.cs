@@ -30,7 +30,7 @@ public static class ResumenPremiosCalculator
             foreach (var (numero, valor) in VentaService.ParsearVentasRaw(compra.Ventas))
             {
                 if (Coincide(numero, compra, resultado))
-                    monto += valor * (decimal)sorteo.Primero;
+                    monto += valor * sorteo.Primero;
             }
 
             // Bonus bets apply only to plain two-digit tickets; the marker text is stripped before
