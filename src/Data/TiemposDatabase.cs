@@ -29,7 +29,7 @@ public sealed class TiemposDatabase : ITiemposDatabase
         {
             var rutaBaseDatos = Path.Combine(FileSystem.AppDataDirectory, NombreArchivoBd);
 
-            // Abrimos siempre con OpenFlags.ReadWrite | OpenFlags.Create | OpenFlags.SharedCache.
+            // Abrimos siempre con SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache.
             _conexion ??= new SQLiteAsyncConnection(
                 rutaBaseDatos,
                 SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache,

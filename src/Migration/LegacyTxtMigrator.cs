@@ -149,7 +149,7 @@ public sealed class LegacyTxtMigrator : ILegacyMigrator
         // AppDataDirectory can throw outside a running MAUI app, so that folder is simply left
         // out.
         try { candidatas.Add(FileSystem.AppDataDirectory); } catch {}
-        candidatas.Add(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
+        candidatas.Add(Environment.GetFolderPath(Environment.SpecialFolder.Personal));
         candidatas.Add(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
 
         // Candidates are tried in order, and the first one that holds any .txt file wins.

@@ -1,6 +1,5 @@
 using Android.Content;
 using Android.Speech;
-using AndroidSpeechForm = Android.Speech.SpeechRecognizer;
 
 namespace TiemposMaui.Services;
 
@@ -17,7 +16,7 @@ public sealed partial class SpeechInputService : ISpeechInputService
         if (context is null)
             return Task.FromResult(false);
 
-        return Task.FromResult(AndroidSpeechForm.IsRecognitionAvailable(context));
+        return Task.FromResult(SpeechRecognizer.IsRecognitionAvailable(context));
     }
 #else
     public Task<bool> IsAvailableAsync() => Task.FromResult(false);

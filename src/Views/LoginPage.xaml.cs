@@ -4,7 +4,7 @@ namespace TiemposMaui.Views;
 
 public partial class LoginPage : ContentPage
 {
-    // A100: Pasar el ViewModel por Constructor
+    // Pasar el ViewModel por constructor
     public LoginPage(LoginViewModel viewModel)
     {
         // Must run before BindingContext so XAML bindings attach to this view model.
